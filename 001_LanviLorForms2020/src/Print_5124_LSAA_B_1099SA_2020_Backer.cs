@@ -1,0 +1,178 @@
+using FireFormData.Forms2020;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2020;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace LanviLor.Forms2020
+{
+    /// <summary>
+    /// The attributes name the form type, tax year and template file this printer handles.
+    /// </summary>
+    [FormType("1099-SA"), FormYear(2020), Print("5124_LSAA_B-1099SA-2020-Backer.pdf")]
+    public class Print_5124_LSAA_B_1099SA_2020_Backer : IPrint
+    {
+        /// <summary>
+        /// Manifest resource name of the embedded PDF template that Generate fills.
+        /// </summary>
+        public const string RESOURCE_NAME = "65094b3b-bb8b-43c1-89d0-61a7fa637a74";
+        /// <summary>
+        /// Zero slots per page. Recipient-kind pages therefore carry no fields, and other kinds
+        /// still give one page per form.
+        /// </summary>
+        public const int FORMS_PER_PAGE = 0;
+
+        //checks if proper form object was provided for the data
+        public List<I_1099_SA> ExtractOperableItems(List<object> objects)
+        {
+            Type I_1099_Rtype = typeof(I_1099_SA);
+            var operableItems = objects.Where(q => I_1099_Rtype.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
+            return operableItems;
+        }
+
+        public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
+        {
+            var operableItems = ExtractOperableItems(forms);
+            // Fails before any template is loaded if nothing matched.
+            if (operableItems.Count == 0)
+            {
+
+                throw new Exception("No printable forms found");
+            }
+
+            List<List<FieldData>> ToPrint = new List<List<FieldData>>();
+
+            foreach (var operableForm in operableItems)
+            {
+                FireFormData.Forms2020._1099_SA form = operableForm as FireFormData.Forms2020._1099_SA;
+
+                ToPrint.Add(form.ToFieldData());
+            }
+            // With zero slots, the recipient branch adds one empty field list per form. The other
+            // branch gives each form its own page with suffix 1.
+            var DataFilled = FillFormsData(ToPrint, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+
+            Assembly _assembly = Assembly.GetExecutingAssembly();
+            Stream stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            // The draft and pre-printed flags are handed to Generate.
+            Generate generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrinted);
+
+            foreach (var group in DataFilled)
+            {
+                generate.ApplyDataToPage(group);
+            }
+
+            // The file goes through a temp path and is copied into memory before deletion.
+            var path = Path.GetTempFileName();
+            generate.Save(path);
+            var ms = new MemoryStream(File.ReadAllBytes(path));
+            // Rewound so callers read from the start.
+            ms.Position = 0;
+            File.Delete(path);
+
+            return ms;
+        }
+
+        public void Print(List<object> forms, PrintParameters parameters)
+        {
+            var operableItems = ExtractOperableItems(forms);
+            if (operableItems.Count == 0)
+            {
+
+                throw new Exception("No printable forms found");
+            }
+
+            List<List<FieldData>> ToPrint = new List<List<FieldData>>();
+
+            foreach (var operableForm in operableItems)
+            {
+                FireFormData.Forms2020._1099_SA form = operableForm as FireFormData.Forms2020._1099_SA;
+
+                ToPrint.Add(form.ToFieldData());
+            }
+            var DataFilled = FillFormsData(ToPrint, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+
+            Assembly _assembly = Assembly.GetExecutingAssembly();
+            Stream stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Generate generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrinted);
+
+            foreach (var group in DataFilled)
+            {
+                generate.ApplyDataToPage(group);
+            }
+
+            var paths = generate.SaveToFiles();
+
+            // The renderer prints the saved files using the pre-printed offsets.
+            Render render = new Render(paths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
+        }
+
+        /// <summary>
+        /// Builds per-page field lists. Names containing "#" get the slot number appended.
+        /// </summary>
+        private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+        {
+            List<List<FieldData>> loaded = new List<List<FieldData>>();
+            if (sameRecipientPerPage)
+            {
+                foreach (var group in data)
+                {
+                    List<FieldData> forEachPageData = new List<FieldData>();
+                    // With zero per page this loop never runs, so each page list stays empty.
+                    for (int i = 1; i <= numberOfFormsPerPage; i++)
+                    {
+                        foreach (var field in group)
+                        {
+                            // Clones keep the caller's field lists unchanged.
+                            FieldData clone = field.Clone();
+                            if (clone.Name.Contains("#"))
+                            {
+                                clone.Name = $"{clone.Name}{i}";
+                            }
+                            forEachPageData.Add(clone);
+                        }
+                    }
+                    loaded.Add(forEachPageData);
+                }
+            }
+            else
+            {
+                int counter = 1;
+                List<FieldData> forEachPageData = new List<FieldData>();
+                foreach (var group in data)
+                {
+                    foreach (var field in group)
+                    {
+                        FieldData clone = field.Clone();
+                        if (clone.Name.Contains("#"))
+                        {
+                            clone.Name = $"{clone.Name}{counter}";
+                        }
+                        forEachPageData.Add(clone);
+                    }
+
+                    // Zero per page makes this true after every form, so each form becomes its own
+                    // page.
+                    if (counter >= numberOfFormsPerPage)
+                    {
+                        //next page move on
+                        loaded.Add(forEachPageData);
+                        counter = 0;//will increament to 1 with ++
+                        forEachPageData = new List<FieldData>();
+                    }
+                    counter++;
+                }
+                if (forEachPageData.Count > 0)
+                {
+                    loaded.Add(forEachPageData);
+                }
+            }
+
+            return loaded;
+        }
+    }
+}

@@ -1,0 +1,210 @@
+using FireFormCode;
+using FireFormData.Forms2020;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2020;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Reflection;
+
+
+namespace LanviLor.Forms2020
+{
+    /// <summary>
+    /// Only these attributes tie this class to its form type, year and template file, so they must
+    /// stay in step with RESOURCE_NAME.
+    /// </summary>
+    [FormType("5498-SA"), FormYear(2020), Print("5133_L58SAA-5498SA-2020-INPUT.pdf")]
+	public class Print_5133_L58SAA_5498SA_2020_INPUT : IPrint
+	{
+
+
+        /// <summary>
+        /// Manifest resource name of the embedded PDF template. If it does not match the embedded
+        /// name, GetManifestResourceStream returns null.
+        /// </summary>
+        public const string RESOURCE_NAME = "fed7c85f-2054-46a5-9bfb-8689cfd5efaa";
+		/// <summary>
+		/// Number of form slots on one template page. FillFormsData groups forms into pages by this
+		/// count.
+		/// </summary>
+		public const int FORMS_PER_PAGE = 1;
+
+        /// <summary>
+        /// Keeps only the objects that implement I_5498_SA, in their original order. Other objects
+        /// are dropped without an error.
+        /// </summary>
+        public List<I_5498_SA> ExtractOperableItems(List<object> objects)
+        {
+			//Extract all operable forms
+			var t = typeof(I_5498_SA);
+			var response = objects.Where(q => t.IsAssignableFrom(q.GetType()))
+				.Select(q => (I_5498_SA)q)
+				.ToList();
+
+			return response;
+		}
+
+		/// <summary>
+		/// Builds the whole filled document in memory. An input with no matching forms throws
+		/// instead of returning an empty PDF.
+		/// </summary>
+		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
+        {
+			//Extract all operable forms
+			var operableItems = ExtractOperableItems(forms);
+
+			//Leave if no operable forms were provided
+			if (operableItems.Count == 0)
+				throw new Exception("No printable forms found");
+
+			
+			//Create a fields data list 
+			var data = new List<List<FieldData>>();
+			foreach (var i in operableItems)
+			{
+				// ToFieldData is only on the concrete data class, so the interface item is cast
+				// back to it here.
+				var c = i as FireFormData.Forms2020._5498_SA;
+				data.Add(c.ToFieldData());
+			}
+
+			//Fill the MISSING data, this is needed for multiple forms, and maybe more complex
+			data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Dupe);
+
+			//Create the assembly
+			var a = Assembly.GetExecutingAssembly();
+			var pdf = a.GetManifestResourceStream(RESOURCE_NAME);
+
+			//Create print
+			var print = new Generate(pdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Copy);
+			
+			//Print the data
+			foreach (var pageData in data)
+				print.ApplyDataToPage(pageData);
+
+			// The document is saved through a temp file. The bytes are copied into memory so the
+			// file can be deleted before returning.
+			var outputFileName = Path.GetTempFileName();
+			print.Save(outputFileName);
+			var response = new MemoryStream(File.ReadAllBytes(outputFileName));
+			// The caller reads from the start, so the position is reset after loading.
+			response.Position = 0;
+			File.Delete(outputFileName);
+
+			return response;
+		}
+
+        public void Print(List<object> forms, PrintParameters parameters)
+        {
+			//Extract all operable forms
+			var operableItems = ExtractOperableItems(forms);
+
+			//Leave if no operable forms were provided
+			if (operableItems.Count == 0)
+				throw new Exception("No printable forms found");
+
+			
+			//Create a fields data list 
+			var data = new List<List<FieldData>>();
+			foreach (var i in operableItems)
+			{
+				var c = i as FireFormData.Forms2020._5498_SA;
+				data.Add(c.ToFieldData());
+			}
+
+			//Fill the MISSING data, this is needed for multiple forms, and maybe more complex
+			data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Dupe);
+
+			//Create the assembly
+			var a = Assembly.GetExecutingAssembly();
+			var pdf = a.GetManifestResourceStream(RESOURCE_NAME);
+
+			//Create print
+			var print = new Generate(pdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Copy);
+			
+			//Apply data to print
+			foreach (var pageData in data)
+				print.ApplyDataToPage(pageData);
+
+			//Create files that will be printed using the PDFRenderService
+			var inputTempFiles = print.SaveToFiles();
+
+			//Create a print using the PDFRenderService
+			var p = new Render(inputTempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			// Printing goes out through the render service using the pre-printed offsets. Nothing
+			// is returned.
+			p.PrintPdf();
+        }
+
+		/// <summary>
+		/// Turns per-form field lists into per-page lists. Any field whose name contains "#" gets
+		/// its slot number (1..numberOfFormsPerPage) appended, so "Amt#" in slot 2 becomes "Amt#2".
+		/// </summary>
+		private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+		{
+			var response = new List<List<FieldData>>();
+
+			// In Dupe mode each form gets its own page, with the same fields repeated once for
+			// every slot.
+			if (sameRecipientPerPage)
+			{
+				foreach (var i in data)
+				{
+					var page = new List<FieldData>();
+					for (var k = 1; k <= numberOfFormsPerPage; k++)
+					{
+						foreach (var j in i)
+						{
+							// Fields are cloned so that renaming them never changes the source
+							// list shared across slots.
+							var fieldClone = j.Clone();
+							if (fieldClone.Name.Contains("#"))
+								fieldClone.Name = fieldClone.Name + k;
+							page.Add(fieldClone);
+						}
+					}
+					response.Add(page);
+				}
+			}
+			else
+			{
+				// Slots are numbered from 1 to match the field name suffixes.
+				var currentPosition = 1;
+				var page = new List<FieldData>();
+				foreach (var i in data)
+				{
+					foreach (var j in i)
+					{
+						var fieldClone = j.Clone();
+						if (fieldClone.Name.Contains("#"))
+							fieldClone.Name = fieldClone.Name + currentPosition;
+						page.Add(fieldClone);
+					}
+
+					// When the last slot fills, the page is closed. currentPosition is set to 0
+					// and then incremented to 1 by the line below.
+					if (currentPosition >= numberOfFormsPerPage)
+					{
+						response.Add(page);
+						currentPosition = 0;
+						page = new List<FieldData>();	// Clear the current page
+					}
+
+					currentPosition++;
+				}
+
+				// Add the last page if there's data that wasn't added
+				if (page.Count > 0)
+				{
+					// A final page that is only partly filled is kept. The slots left on it are
+					// simply not filled.
+					response.Add(page);
+				}
+			}
+
+			return response;
+		}
+	}
+}

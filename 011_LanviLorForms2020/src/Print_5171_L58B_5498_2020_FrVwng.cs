@@ -1,0 +1,195 @@
+using System.Collections.Generic;
+using FireFormInterfaces.Forms2020;
+using System.IO;
+using System.Linq;
+using System;
+using System.Reflection;
+
+namespace LanviLor.Forms2020
+{
+    /// <summary>
+    /// Class metadata used to match this print to tax year 2020, form type 5498 and the named PDF
+    /// template.
+    /// </summary>
+    [FireFormInterfaces.FormYear((short)2020)]
+    [FireFormInterfaces.FormType("5498")]
+    [FireFormInterfaces.Print("5171_L58B-5498-2020-FrVwng.pdf")]
+    public class Print_5171_L58B_5498_2020_FrVwng : IPrint
+    {
+        //Resource ID of the PDF file in assembly, for internal use only. Every different PDF must have different resource ID
+        public const string RESOURCE_NAME = "cf890358-aa39-4295-b57c-6a139580bc48";
+        //Number of Forms on one page, for PDFs that can contain several forms on one page (Backer PDFs). Otherwise = 1
+        public const int FORMS_PER_PAGE = 1;
+
+        /// <summary>
+        /// Keeps only the objects that implement I_5498, in input order. Other objects are silently
+        /// dropped, not reported.
+        /// </summary>
+        public List<I_5498> ExtractOperableItems(List<Object> objects)
+        {
+            var interfaceType = typeof(I_5498);
+            
+            //filter the list of forms, returning those that have form interface compatible with this print
+            var listToFill = objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_5498)q ).ToList();
+
+            return listToFill;
+        }
+
+
+        /// <summary>
+        /// Print all forms in List<Object>, returns one stream with all forms.
+        /// </summary>
+        public Stream PrintToPDF(List<Object> forms, PrintParameters parameters)
+        {
+            
+            var items = this.ExtractOperableItems( forms);
+
+            // Fails before any PDF work, so an empty or non-5498 input never yields an empty
+            // document.
+            if (items.Count == 0)
+                throw new System.Exception("No printable forms found");
+
+
+            var dataToPrint = new List<List<FieldData>>();
+
+            foreach (I_5498 form in items)
+            {
+                // The data must be the concrete _5498 class. An I_5498 of another type becomes
+                // null here and fails on ToFieldData.
+                var f  = form as FireFormData.Forms2020._5498;
+                dataToPrint.Add(f.ToFieldData());
+            }
+
+            // Normal kind repeats each recipient across every slot of a page; any other kind packs
+            // different recipients into consecutive slots.
+            var filledData = this.FillFormsData(dataToPrint, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Normal);
+            var assembly = Assembly.GetExecutingAssembly();
+            // Loads the embedded template by RESOURCE_NAME, so that name must match the resource
+            // compiled into this assembly.
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            // The third argument is true only for the Normal print type.
+            var generator = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            foreach (List<FieldData> page in filledData)
+            {
+                generator.ApplyDataToPage(page);
+            }
+
+            //Gets the PDF as temp file and then stream it across to calling code
+            var tempPath = Path.GetTempFileName();
+            generator.Save(tempPath);
+
+            var memoryStream = new MemoryStream(File.ReadAllBytes(tempPath));
+            // Rewinds the stream so callers read it from the first byte.
+            memoryStream.Position = 0;
+            File.Delete(tempPath);
+
+            return memoryStream;       
+        }
+
+        /// <summary>
+        /// Print all forms in List<Object>, spools to printer 
+        /// </summary>
+        public void Print(List<Object> forms, PrintParameters parameters)
+        {
+            var items = this.ExtractOperableItems( forms);
+
+            if (items.Count == 0)
+                throw new System.Exception("No printable forms found");
+
+
+            var dataToPrint = new List<List<FieldData>>();
+            foreach (I_5498 form in items)
+            {
+                var f  = form as FireFormData.Forms2020._5498;
+                dataToPrint.Add(f.ToFieldData());
+            }
+
+            var filledData = this.FillFormsData(dataToPrint, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Normal);
+            var assembly = Assembly.GetExecutingAssembly();
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generator = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+            foreach (var page in filledData)
+            {
+                generator.ApplyDataToPage(page);
+            }
+            //Saves the generated form to the temp folder
+            var paths = generator.SaveToFiles();
+
+            // Offsets shift output to line up with pre-printed paper.
+            var render = new Render(paths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();           
+        }
+
+        /// <summary>
+        /// Fills the forms data to be printed on the page correcting the widget names to fit the form number
+        /// </summary>
+        private List<List<FieldData>> FillFormsData( List< List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+        {
+            List<List<FieldData>> output = new List<List<FieldData>>();
+            if (sameRecipientPerPage)
+            {
+                //Fill all forms on page for the same recipient.
+                foreach (var item in data)
+                {
+                    List<FieldData> currentOutput = new List<FieldData>();
+                    // With FORMS_PER_PAGE = 1, each form fills one page and its "#" fields all end
+                    // in 1.
+                    for (int currentPage = 1; currentPage <= numberOfFormsPerPage; currentPage++)
+                    {
+                        foreach (FieldData fieldData in item)
+                        {
+                            FieldData newFieldData = fieldData.Clone();
+                            if (newFieldData.Name.Contains("#"))
+                            {
+                                newFieldData.Name = "" + newFieldData.Name + currentPage;
+                            }
+
+                            currentOutput.Add(newFieldData);
+                        }
+                    }
+
+                    output.Add(currentOutput);
+                }
+            }
+            else
+            {
+                int currentPage = 1;
+                var currentOutput = new List<FieldData>();
+                foreach (var item in data)
+                {
+                    foreach (var fieldData in item)
+                    {
+                        FieldData newFieldData = fieldData.Clone();
+                        if (newFieldData.Name.Contains("#"))
+                        {
+                            newFieldData.Name = newFieldData.Name + currentPage;
+                        }
+
+                        currentOutput.Add(newFieldData);
+                    }
+
+                    // Closes a page once it holds numberOfFormsPerPage forms. Resetting to 0 and
+                    // then incrementing restarts numbering at slot 1.
+                    if (currentPage >= numberOfFormsPerPage)
+                    {
+                        output.Add(currentOutput);
+                        currentPage = 0;
+                        currentOutput = new List<FieldData>();
+                    }
+
+                    currentPage++;
+                }
+
+                // Adds a last page that is only partly filled, for example when 3 forms go onto
+                // 2-slot pages.
+                if (currentOutput.Count > 0)
+                {
+                    output.Add(currentOutput);
+                }
+            }
+
+            return output;
+        }
+
+    }
+}

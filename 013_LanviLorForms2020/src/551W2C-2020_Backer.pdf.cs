@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using FireFormCode;
+using FireFormInterfaces;
+using System.Reflection;
+
+namespace LanviLor.Forms2020
+{
+    [FireFormInterfaces.PrintAttribute("5315-LW2CD1-2020-Backer-FrVwing.pdf")]    
+    [FireFormInterfaces.FormType("W-2C")]
+    [FireFormInterfaces.FormYear(2020)]              
+	public class Print_5315_LW2CD1_2020_Backer_FrVwing : IPrint
+    {
+		public const string RESOURCE_NAME = "43a8b182-186c-44b1-b013-d1c95dbdf209";
+        public const int FORMS_PER_PAGE = 1;
+		
+        public List<FireFormInterfaces.Forms2020.IW_2C> ExtractOperableItems(List<object> objects)
+        {
+            Type t = typeof(FireFormInterfaces.Forms2020.IW_2C);
+            // Keeps only the objects that implement IW_2C and silently drops the rest. The order
+            // of the input list is preserved, so pages come out in the caller's order.
+            var w2cs = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2020.IW_2C)q).ToList();
+			return w2cs;
+        }
+
+        public System.IO.Stream PrintToPDF(List<object> forms, PrintParameters parameters)
+        {
+            var w2cs = ExtractOperableItems(forms);
+            // An empty filtered list is rejected here, so no blank document or print job is ever
+            // produced.
+            if (w2cs.Count == 0) throw new Exception("No printable forms found");
+
+            List<List<FieldData>> FilledForms = new List<List<FieldData>>();
+            foreach (var item in w2cs)
+            {
+                // The "as" cast gives null for any IW_2C that is not a W_2C, and ToFieldData would
+                // then throw a NullReferenceException.
+                var data = item as FireFormData.Forms2020.W_2C;
+                FilledForms.Add(data.ToFieldData());
+            }
+
+            // The Florida Department of Revenue copy kind repeats one recipient across the whole
+            // page. Every other kind packs consecutive records onto each page.
+            var FF = FillFormsData(FilledForms, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy_1_Recipient_FL_Department_Of_Revenue);
+            var assembly = Assembly.GetExecutingAssembly();            
+            var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            FireFormCode.Generate generator = new FireFormCode.Generate(resourceStream, parameters.IsDraft,parameters.PrintType == PrintParameters.PrintTypeEnum.Laser);
+            foreach (var item in FF)
+            {
+                generator.ApplyDataToPage(item);
+            }
+
+            //lets get the file out:
+            var tempFileName = Path.GetTempFileName();
+            // The generator writes to a file path, so the PDF goes through a temp file. The bytes
+            // are read into memory before the file is deleted, so the returned stream does not
+            // depend on the file.
+            generator.Save(tempFileName);
+            var ret = new MemoryStream(System.IO.File.ReadAllBytes(tempFileName));
+            // The position is reset so callers read from the start without seeking.
+            ret.Position = 0;
+            File.Delete(tempFileName);
+            return ret;
+
+        }
+
+
+        public void Print(List<object> forms, PrintParameters parameters)
+        {
+            var w2cs = ExtractOperableItems(forms);
+            if (w2cs.Count == 0) throw new Exception("No printable forms found");
+
+            List<List<FieldData>> FilledForms = new List<List<FieldData>>();
+            foreach (var item in w2cs)
+            {
+                var data = item as FireFormData.Forms2020.W_2C;
+                FilledForms.Add(data.ToFieldData());
+            }
+
+            var FF = FillFormsData(FilledForms,FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy_1_Recipient_FL_Department_Of_Revenue);
+            var assembly = Assembly.GetExecutingAssembly();
+
+            var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            FireFormCode.Generate generator = new FireFormCode.Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Laser);
+            foreach (var item in FF)
+            {
+                generator.ApplyDataToPage(item);
+            }
+
+            // Printing renders from saved files, not from a stream. The pre-printed offsets move
+            // the output to line up with stock that already carries the form artwork.
+            var tempFiles = generator.SaveToFiles();
+
+            FireFormCode.Render Conductor = new FireFormCode.Render(tempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            Conductor.PrintPdf();
+        }
+
+        /// <summary>
+        /// Returns one field list per page. Names containing "#" get a slot suffix from 1 to
+        /// numberOfFormsPerPage, so "Box1#" becomes "Box1#1". Fields are cloned, so the caller's
+        /// lists are never renamed.
+        /// </summary>
+        private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+        {
+            List<List<FieldData>> ret = new List<List<FieldData>>();
+            //we want the form to print x number per page.  So we add the fields and change the name by appending an number suffix if necessary
+            if (sameRecipientPerPage) // if same recipient per page, we want same data on the entire page
+            {
+                foreach (var item in data)
+                {
+                    List<FieldData> page = new List<FieldData>();
+                    // Each record becomes a page of its own, with its fields copied once per slot.
+                    // With 1 form per page, a record yields one page with its fields suffixed "1".
+                    for (int i = 1; i <= numberOfFormsPerPage; i++)
+                    {
+                        foreach (var fd in item)
+                        {
+                            var newFd = fd.Clone();
+                            if (newFd.Name.Contains("#"))
+                            {
+                                newFd.Name = newFd.Name + i.ToString();
+                            }
+                            page.Add(newFd);
+                        }
+                    }
+                    ret.Add(page);
+                }
+            }
+            else
+            {
+                //we let the user choose which copy to print, so should be only one to print...
+
+
+                int counter = 1;
+                List<FieldData> page = new List<FieldData>();
+                foreach (var item in data)
+                {
+                    foreach (var fd in item)
+                    {
+                        var newFd = fd.Clone();
+                        if (newFd.Name.Contains("#"))
+                        {
+                            newFd.Name = newFd.Name + counter.ToString();
+                        }
+                        page.Add(newFd);
+                    }
+                    
+                    // Example with 2 per page and 3 records: records 1 and 2 fill slots 1 and 2 of
+                    // page 1, and record 3 goes to slot 1 of page 2.
+                    if (counter >= numberOfFormsPerPage) //check pagination
+                    {
+                        ret.Add(page);
+                        counter = 0;
+                        page = new List<FieldData>();
+                    }
+                    counter++;
+                }
+                //might have fields left over if form doesn't fit nicely, lets add that list too.
+                if (page.Count > 0) ret.Add(page);
+            }
+            return ret;
+        }
+
+    }
+}

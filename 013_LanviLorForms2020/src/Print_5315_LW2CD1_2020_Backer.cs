@@ -1,0 +1,182 @@
+namespace LanviLor.Forms2020
+{
+    using WelmeTixInterfaces;
+    using WelmeTixInterfaces.Forms2020;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+
+    /// <summary>
+    /// Registers this template for W-2C, tax year 2020, under the given PDF name.
+    /// </summary>
+    [FormType("W-2C")]
+    [FormYear(2020)]
+    [Print("5315_LW2CD1-2020-Backer.pdf")]
+    public class Print_5315_LW2CD1_2020_Backer : IPrint
+    {
+        /// <summary>
+        /// Name of the embedded PDF template in this assembly; it must match the manifest resource
+        /// name exactly.
+        /// </summary>
+        public const string RESOURCE_NAME = "63b324a5-8d27-452b-8b61-a593000eb13f";
+        /// <summary>
+        /// Zero slots per page. In same-recipient mode each form then yields an empty field list.
+        /// Otherwise the page-full check always passes, so each form gets its own page with suffix
+        /// 1.
+        /// </summary>
+        public const int FORMS_PER_PAGE = 0;
+
+        /// <summary>
+        /// Keeps only objects that implement IW_2C and drops everything else silently.
+        /// </summary>
+        public List<IW_2C> ExtractOperableItems(List<object> objects)
+        {
+            var itemType = typeof(IW_2C);
+            var selection = objects.Where(q => itemType.IsAssignableFrom(q.GetType()))
+                .Select(q => (IW_2C)q).ToList();
+            return selection;
+        }
+
+        /// <summary>
+        /// Builds the filled PDF in memory. Throws when no IW_2C item is present.
+        /// </summary>
+        public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
+        {
+            var itemsToPrint = ExtractOperableItems(forms);
+            if (itemsToPrint.Count == 0)
+            {
+                throw new Exception("No printable forms found");
+            }
+
+            var tempFormsToPrint = new List<List<FieldData>>();
+            foreach (var formToPrint in itemsToPrint)
+            {
+                var practice = formToPrint as WelmeTixData.Forms2020.W_2C;
+                var fieldData = practice.ToFieldData();
+                tempFormsToPrint.Add(fieldData);
+            }
+
+            // Generate the FormsToPrint list
+            var formsToPrint = FillFormsData(tempFormsToPrint, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage);
+
+            // Get embedded pdf resource
+            var _assembly = Assembly.GetExecutingAssembly();
+            Stream _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            // The last argument is true only for blank output.
+            var f = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Blank);
+
+            foreach (var formToPrint in formsToPrint)
+            {
+                f.ApplyDataToPage(formToPrint);
+            }
+
+            // Saved to a temp file, copied into memory and deleted, so the returned stream is
+            // self-contained and positioned at 0.
+            var tmpName = Path.GetTempFileName();
+            f.Save(tmpName);
+
+            var byteStream = new MemoryStream(File.ReadAllBytes(tmpName));
+            byteStream.Position = 0;
+            File.Delete(tmpName);
+
+            return byteStream;
+        }
+
+        /// <summary>
+        /// Same preparation as PrintToPDF, but the output is sent to the printer using the
+        /// pre-printed offsets.
+        /// </summary>
+        public void Print(List<object> forms, PrintParameters parameters)
+        {
+            var itemsToPrint = ExtractOperableItems(forms);
+            if (itemsToPrint.Count == 0)
+            {
+                throw new Exception("No printable forms found");
+            }
+            var tempFormsToPrint = new List<List<FieldData>>();
+            foreach (var formToPrint in itemsToPrint)
+            {
+                var practice = formToPrint as WelmeTixData.Forms2020.W_2C;
+                var fieldData = practice.ToFieldData();
+                tempFormsToPrint.Add(fieldData);
+            }
+
+            // Generate the FormsToPrint list
+            var formsToPrint = FillFormsData(tempFormsToPrint, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage);
+
+            // Get embedded pdf resource
+            var _assembly = Assembly.GetExecutingAssembly();
+            Stream _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var f = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Blank);
+
+            foreach (var formToPrint in formsToPrint)
+            {
+                f.ApplyDataToPage(formToPrint);
+            }
+            var filenames = f.SaveToFiles();
+            var r = new Render(filenames, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            r.PrintPdf();
+        }
+
+        /// <summary>
+        /// Groups per-form field lists into pages and appends the slot number to fields whose name
+        /// contains "#".
+        /// </summary>
+        private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+        {
+            var filledData = new List<List<FieldData>>();
+            if (sameRecipientPerPage)
+            {
+                foreach (var form in data)
+                {
+                    var formData = new List<FieldData>();
+                    // This loop does not run when the slot count is 0.
+                    for (int i = 1; i <= numberOfFormsPerPage; i++)
+                    {
+                        foreach (var field in form)
+                        {
+                            var newField = field.Clone();
+                            if (newField.Name.Contains("#"))
+                            {
+                                newField.Name = $"{newField.Name}{i}";
+                            }
+                            formData.Add(newField);
+                        }
+                    }
+                    filledData.Add(formData);
+                }
+            }
+            else
+            {
+                // Slots are numbered from 1 and restart after each full page.
+                var formIndex = 1;
+                var formData = new List<FieldData>();
+                foreach (var form in data)
+                {
+                    foreach (var field in form)
+                    {
+                        var newField = field.Clone();
+                        if (newField.Name.Contains("#"))
+                        {
+                            newField.Name = $"{newField.Name}{formIndex}";
+                        }
+                        formData.Add(newField);
+                    }
+                    if (formIndex >= numberOfFormsPerPage)
+                    {
+                        filledData.Add(formData);
+                        // Reset to 0 because the increment below brings it back to 1.
+                        formIndex = 0;
+                        formData = new List<FieldData>();
+                    }
+                    formIndex++;
+                }
+                // Adds a partly filled last page; nothing is added for empty input.
+                if (formData.Count > 0) { filledData.Add(formData); }
+            }
+            return filledData;
+        }
+    }
+}
