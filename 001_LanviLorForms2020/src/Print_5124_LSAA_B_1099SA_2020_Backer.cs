@@ -1,3 +1,4 @@
+using FireFormCode;
 using FireFormData.Forms2020;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;

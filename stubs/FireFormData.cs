@@ -1,0 +1,44 @@
+// Stand-in for the host program: the form records that the host hands to the printers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2020;
+
+namespace FireFormData
+{
+    /// <summary>A form record: the values it is given, by field name (PayerName, Box1, ...).</summary>
+    public abstract class FormRecord
+    {
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        protected FormRecord(int boxes)
+        {
+            Fields = new[] { "PayerName", "PayerTIN", "RecipientName", "RecipientTIN" }
+                .Concat(Enumerable.Range(1, boxes).Select(i => $"Box{i}")).ToList();
+        }
+
+        /// <summary>The fields of this form type: PayerName, PayerTIN, RecipientName, RecipientTIN, Box1 to BoxN.</summary>
+        public IReadOnlyList<string> Fields { get; }
+
+        public string this[string field]
+        {
+            get => values.TryGetValue(field, out var value) ? value : null;
+            set => values[Fields.Contains(field) ? field : throw new ArgumentException($"{GetType().Name} has no field {field}")] = value;
+        }
+
+        /// <summary>Each value as a field named "field#", for the printers to append the slot number.</summary>
+        public List<FieldData> ToFieldData() =>
+            values.Select(v => new FieldData { Name = v.Key + "#", Value = v.Value }).ToList();
+    }
+}
+
+namespace FireFormInterfaces.Forms2020
+{
+    public interface I_1099_SA { }
+}
+
+namespace FireFormData.Forms2020
+{
+    public class _1099_SA : FormRecord, I_1099_SA { public _1099_SA() : base(5) { } }
+}

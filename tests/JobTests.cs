@@ -1,0 +1,48 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Example;
+using Xunit;
+
+namespace LanviLorForms2020.Tests
+{
+    public class JobTests
+    {
+        /// <summary>
+        /// The example, as the host, prints records of a form type through every printer of that type: one PDF each,
+        /// every record's values on a page of it, to files and to the printer.
+        /// </summary>
+        [Theory]
+        [InlineData("1099-SA", 8)]
+        public void RecordsOfAFormTypePrintThroughEveryPrinterOfIt(string formType, int printers)
+        {
+            var records = Pdf.Records(formType, 3).Cast<FireFormData.FormRecord>()
+                .Select(r => r.Fields.ToDictionary(f => f, f => r[f]));
+            var json = Path.GetTempFileName();
+            File.WriteAllText(json, JsonSerializer.Serialize(new { FormType = formType, Records = records }));
+            var output = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+            Assert.Equal(0, Example(json, output));
+            var printerFolder = Pdf.PrinterFolder();
+            Assert.Equal(0, Example(json, output, "--printer"));
+
+            var files = Directory.GetFiles(output);
+            Assert.Equal(printers, files.Length);
+            Assert.Equal(Host.Printers(formType).Select(Host.FileName).OrderBy(n => n), files.Select(Path.GetFileName).OrderBy(n => n));
+            var printed = Directory.GetFiles(printerFolder).Select(f => string.Join("|", Pdf.Texts(File.ReadAllBytes(f)))).ToList();
+            Assert.Equal(printers, printed.Count);
+            foreach (var file in files)
+            {
+                var pages = Pdf.Texts(File.ReadAllBytes(file));
+                for (var r = 1; r <= 3; r++)
+                {
+                    Assert.Contains(pages, page => Pdf.FieldNames(formType).All(f => page.Contains($"r{r}{f}")));
+                }
+                Assert.Contains(string.Join("|", pages), printed);
+            }
+        }
+
+        private static int Example(params string[] args) =>
+            (int)typeof(Host).Assembly.EntryPoint.Invoke(null, new object[] { args });
+    }
+}
