@@ -36,9 +36,17 @@ namespace FireFormData
 namespace FireFormInterfaces.Forms2020
 {
     public interface I_1099_SA { }
+    public interface I_1099_A { }
+    public interface IW_2G { }
+    public interface I_1099_LTC { }
+    public interface I_3921 { }
 }
 
 namespace FireFormData.Forms2020
 {
     public class _1099_SA : FormRecord, I_1099_SA { public _1099_SA() : base(5) { } }
+    public class _1099_A : FormRecord, I_1099_A { public _1099_A() : base(6) { } }
+    public class W_2G : FormRecord, IW_2G { public W_2G() : base(17) { } }
+    public class _1099_LTC : FormRecord, I_1099_LTC { public _1099_LTC() : base(5) { } }
+    public class _3921 : FormRecord, I_3921 { public _3921() : base(6) { } }
 }

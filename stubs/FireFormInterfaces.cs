@@ -13,15 +13,16 @@ namespace FireFormInterfaces
 
     public class PrintParameters
     {
+        // None, the first of each, is what the host passes when no kind or type is chosen: no printer compares against it.
         public enum FormKindEnum
         {
-            ClientCopy, Copy, CopyA, Copy_1_Recipient_FL_Department_Of_Revenue, Corrected, Download, Dupe, EmployerCopy, Federal,
+            None, ClientCopy, Copy, CopyA, Copy_1_Recipient_FL_Department_Of_Revenue, Corrected, Download, Dupe, EmployerCopy, Federal,
             Normal, OCRForm, Original, OriginalOrder, Recipient, SameRecipient, SameRecipientPerPage, State
         }
 
         public enum PrintTypeEnum
         {
-            AcrobatReader, AllPages, Backer, Blank, CMYK, Copy, Electronic, EmployerCopy, FillOnly, Glare, Landscape, Laser,
+            None, AcrobatReader, AllPages, Backer, Blank, CMYK, Copy, Electronic, EmployerCopy, FillOnly, Glare, Landscape, Laser,
             NoPrint, Normal, OCR, Original, Pdf, PrePrinted, PrePrintedPaper, Printer, Standard, WithoutPrinting
         }
 

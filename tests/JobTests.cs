@@ -14,6 +14,10 @@ namespace LanviLorForms2020.Tests
         /// </summary>
         [Theory]
         [InlineData("1099-SA", 8)]
+        [InlineData("1099-A", 8)]
+        [InlineData("W-2G", 4)]
+        [InlineData("1099-LTC", 12)]
+        [InlineData("3921", 7)]
         public void RecordsOfAFormTypePrintThroughEveryPrinterOfIt(string formType, int printers)
         {
             var records = Pdf.Records(formType, 3).Cast<FireFormData.FormRecord>()

@@ -1,7 +1,7 @@
 using FireFormData.Forms2020;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;
-using LanviLor.Interfaces;
+using FireFormCode;
 
 using System;
 using System.Collections.Generic;

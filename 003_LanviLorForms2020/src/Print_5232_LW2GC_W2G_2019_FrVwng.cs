@@ -7,6 +7,7 @@ namespace LanviLor.Forms2020
 	using System.Reflection;
 	using FireFormInterfaces;
 	using FireFormInterfaces.Forms2020;
+	using FireFormCode;
 
 	/// <summary>
 	/// Printn form 

@@ -5,7 +5,6 @@ using System.Linq;
 using FireFormData.Forms2020;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;
-using Generic_PDF;
 using FireFormCode;
 using System.Reflection;
 

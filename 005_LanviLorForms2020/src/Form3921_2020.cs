@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelmeTixCode;
-using WelmeTixInterfaces;
-using WelmeTixData.Forms2020;
+using FireFormCode;
+using FireFormInterfaces;
+using FireFormData.Forms2020;
 using System.Reflection;
-using WelmeTixInterfaces.Forms2020;
+using FireFormInterfaces.Forms2020;
 
 namespace LanviLor.Forms2020
 {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using WelmeTixCode;
-using WelmeTixData.Forms2020;
-using WelmeTixInterfaces;
-using WelmeTixInterfaces.Forms2020;
+using FireFormCode;
+using FireFormData.Forms2020;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2020;
 
 namespace LanviLor.Forms2020
 {
