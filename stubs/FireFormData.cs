@@ -40,6 +40,10 @@ namespace FireFormInterfaces.Forms2020
     public interface IW_2G { }
     public interface I_1099_LTC { }
     public interface I_3921 { }
+    public interface I_1099_PATR { }
+    public interface I_3922 { }
+    public interface I_1099_CAP { }
+    public interface I_5498_ESA { }
 }
 
 namespace FireFormData.Forms2020
@@ -49,4 +53,8 @@ namespace FireFormData.Forms2020
     public class W_2G : FormRecord, IW_2G { public W_2G() : base(17) { } }
     public class _1099_LTC : FormRecord, I_1099_LTC { public _1099_LTC() : base(5) { } }
     public class _3921 : FormRecord, I_3921 { public _3921() : base(6) { } }
+    public class _1099_PATR : FormRecord, I_1099_PATR { public _1099_PATR() : base(13) { } }
+    public class _3922 : FormRecord, I_3922 { public _3922() : base(8) { } }
+    public class _1099_CAP : FormRecord, I_1099_CAP { public _1099_CAP() : base(3) { } }
+    public class _5498_ESA : FormRecord, I_5498_ESA { public _5498_ESA() : base(2) { } }
 }

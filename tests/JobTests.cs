@@ -18,6 +18,10 @@ namespace LanviLorForms2020.Tests
         [InlineData("W-2G", 4)]
         [InlineData("1099-LTC", 12)]
         [InlineData("3921", 7)]
+        [InlineData("1099-PATR", 4)]
+        [InlineData("3922", 8)]
+        [InlineData("1099-CAP", 8)]
+        [InlineData("5498-ESA", 8)]
         public void RecordsOfAFormTypePrintThroughEveryPrinterOfIt(string formType, int printers)
         {
             var records = Pdf.Records(formType, 3).Cast<FireFormData.FormRecord>()

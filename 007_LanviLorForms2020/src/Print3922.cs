@@ -7,6 +7,7 @@ using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;
 using LanviLor.Forms2020;
 using FireFormData.Forms2020;
+using FireFormCode;
 
 
 namespace LanviLor.Forms2020
@@ -72,7 +73,7 @@ namespace LanviLor.Forms2020
             // The template is embedded in this assembly under RESOURCE_NAME. If no resource has
             // that name the stream is null.
             var resource = assembly.GetManifestResourceStream(Print_3922A_2020_CopyA_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             // Pages are applied in the order FillFormsData returns them, which follows the order
             // of the input forms.
@@ -116,7 +117,7 @@ namespace LanviLor.Forms2020
 
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(Print_3922A_2020_CopyA_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             foreach (var page in fillData)
             {
@@ -257,7 +258,7 @@ namespace LanviLor.Forms2020
 
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             foreach (var page in fillData)
             {
@@ -294,7 +295,7 @@ namespace LanviLor.Forms2020
 
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             foreach (var page in fillData)
             {
@@ -419,7 +420,7 @@ namespace LanviLor.Forms2020
 
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             foreach (var page in fillData)
             {
@@ -456,7 +457,7 @@ namespace LanviLor.Forms2020
 
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             foreach (var page in fillData)
             {
@@ -577,7 +578,7 @@ namespace LanviLor.Forms2020
 
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer_FrVwing.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             foreach (var page in fillData)
             {
@@ -616,7 +617,7 @@ namespace LanviLor.Forms2020
 
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer_FrVwing.RESOURCE_NAME);
-            var pdfGenerator = new LanviLor.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
 
             foreach (var page in fillData)
             {

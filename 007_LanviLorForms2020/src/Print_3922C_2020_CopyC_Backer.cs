@@ -5,12 +5,8 @@ using System.Linq;
 using System.Collections.Generic;
 using FireFormInterfaces.Forms2020;
 using FireFormData.Forms2020;
-using PDFForm.Utils;
-using FireFormCode.Managers;
+using FireFormCode;
 using FireFormInterfaces;
-using FireFormInterfaces.PDF;
-using FireFormInterfaces.Printer;
-using FireFormCode.FireFormPrinter;
 
 namespace LanviLor.Forms2020
 {

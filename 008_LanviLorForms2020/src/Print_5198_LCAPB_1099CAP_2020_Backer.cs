@@ -2,6 +2,7 @@ using System.Reflection;
 using FireFormData.Forms2020;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;
+using FireFormCode;
 using System.Linq;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FireFormInterfaces;
 using System.Linq;
-using LanviLor.Core.Render_Class;
+using FireFormCode;
 using FireFormInterfaces.Forms2020;
 using System;
 using FireFormData.Forms2020;

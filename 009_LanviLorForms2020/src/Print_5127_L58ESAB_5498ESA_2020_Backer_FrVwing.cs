@@ -4,7 +4,7 @@ using System.Linq;
 using FireFormData.Forms2020;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;
-using Prints_5127_L58ESAB;
+using FireFormCode;
 
 namespace LanviLor.Forms2020
 {
@@ -103,7 +103,7 @@ namespace LanviLor.Forms2020
             // Pages go to files and then to the renderer. PrePrintedOffset and
             // PrePrintedSizeOffset shift the output for pre-printed paper.
             var files = gen.SaveToFiles();
-            var printer = new FireFormCode.RenderClasses.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            var printer = new FireFormCode.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             printer.PrintPdf();
         }
 

@@ -99,7 +99,7 @@ namespace LanviLor.Forms2020
             // Printing renders the saved page files and applies the pre-printed offsets from the
             // parameters.
             var files = gen.SaveToFiles();
-            var printer = new FireFormCode.RenderClasses.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            var printer = new FireFormCode.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             printer.PrintPdf();
         }
 

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using FFFontSetup;
+using FireFormCode;
 
 namespace LanviLor.Forms2020
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using FireFormData.Forms2020;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;
-using Prints_5128_L58ESAC;
+using FireFormCode;
 
 namespace LanviLor.Forms2020
 {
@@ -97,7 +97,7 @@ namespace LanviLor.Forms2020
 
             // Page files go to the renderer, which applies the pre-printed offsets.
             var files = gen.SaveToFiles();
-            var printer = new FireFormCode.RenderClasses.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            var printer = new FireFormCode.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             printer.PrintPdf();
         }
 

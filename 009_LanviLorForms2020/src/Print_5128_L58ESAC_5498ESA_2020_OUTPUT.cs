@@ -4,7 +4,7 @@ using System.Linq;
 using FireFormData.Forms2020;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2020;
-using Prints_5128_L58ESAC;
+using FireFormCode;
 
 namespace LanviLor.Forms2020
 {
@@ -97,7 +97,7 @@ namespace LanviLor.Forms2020
             // Saves the pages as files for the renderer, which prints with the pre-printed
             // position and size offsets.
             var files = gen.SaveToFiles();
-            var printer = new FireFormCode.RenderClasses.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            var printer = new FireFormCode.Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             printer.PrintPdf();
         }
 
