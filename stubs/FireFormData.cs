@@ -44,6 +44,11 @@ namespace FireFormInterfaces.Forms2020
     public interface I_3922 { }
     public interface I_1099_CAP { }
     public interface I_5498_ESA { }
+    public interface I_5498_SA { }
+    public interface I_5498 { }
+    public interface I_1098_E { }
+    public interface IW_2C { }
+    public interface I_1099_G { }
 }
 
 namespace FireFormData.Forms2020
@@ -57,4 +62,9 @@ namespace FireFormData.Forms2020
     public class _3922 : FormRecord, I_3922 { public _3922() : base(8) { } }
     public class _1099_CAP : FormRecord, I_1099_CAP { public _1099_CAP() : base(3) { } }
     public class _5498_ESA : FormRecord, I_5498_ESA { public _5498_ESA() : base(2) { } }
+    public class _5498_SA : FormRecord, I_5498_SA { public _5498_SA() : base(6) { } }
+    public class _5498 : FormRecord, I_5498 { public _5498() : base(15) { } }
+    public class _1098_E : FormRecord, I_1098_E { public _1098_E() : base(2) { } }
+    public class W_2C : FormRecord, IW_2C { public W_2C() : base(20) { } }
+    public class _1099_G : FormRecord, I_1099_G { public _1099_G() : base(11) { } }
 }

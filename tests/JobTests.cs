@@ -22,6 +22,11 @@ namespace LanviLorForms2020.Tests
         [InlineData("3922", 8)]
         [InlineData("1099-CAP", 8)]
         [InlineData("5498-ESA", 8)]
+        [InlineData("5498-SA", 8)]
+        [InlineData("5498", 4)]
+        [InlineData("1098-E", 4)]
+        [InlineData("W-2C", 12)]
+        [InlineData("1099-G", 4)]
         public void RecordsOfAFormTypePrintThroughEveryPrinterOfIt(string formType, int printers)
         {
             var records = Pdf.Records(formType, 3).Cast<FireFormData.FormRecord>()

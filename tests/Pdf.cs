@@ -79,8 +79,9 @@ namespace LanviLorForms2020.Tests
             }
             var folder = PrinterFolder();
             print.Print(forms, parameters);
-            var printed = Assert.Single(Directory.GetFiles(folder));
-            return File.ReadAllBytes(printed);
+            var printed = File.ReadAllBytes(Assert.Single(Directory.GetFiles(folder)));
+            Directory.Delete(folder, true);
+            return printed;
         }
 
         /// <summary>A new, empty printer folder for the next Print.</summary>

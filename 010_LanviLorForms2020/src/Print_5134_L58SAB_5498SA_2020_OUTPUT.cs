@@ -8,7 +8,7 @@ using System.Linq;
 
 using System.Reflection;
 
-using LanviLor;
+using FireFormCode;
 
 using FireFormInterfaces;
 

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using FireFormInterfaces.Forms2020;
+using FireFormInterfaces;
+using FireFormCode;
 using System.IO;
 using System.Linq;
 using System;

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using WelmeTixData;
-using WelmeTixData.Forms2020;
-using WelmeTixInterfaces;
-using WelmeTixInterfaces.Forms2020;
+using FireFormData;
+using FireFormData.Forms2020;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2020;
+using FireFormCode;
 
 namespace LanviLor.Forms2020
 {
@@ -55,7 +56,7 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in toPrint)
             {
-                var _1098_E = form as WelmeTixData.Forms2020._1098_E;
+                var _1098_E = form as FireFormData.Forms2020._1098_E;
                 data.Add(_1098_E.ToFieldData());
             }
 
@@ -98,7 +99,7 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in toPrint)
             {
-                var _1098_E = form as WelmeTixData.Forms2020._1098_E;
+                var _1098_E = form as FireFormData.Forms2020._1098_E;
                 data.Add(_1098_E.ToFieldData());
             }
 

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using WelmeTixData.Forms2020;
-using WelmeTixInterfaces;
-using WelmeTixInterfaces.Forms2020;
+using FireFormData.Forms2020;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2020;
+using FireFormCode;
 
 namespace LanviLor.Forms2020
 {

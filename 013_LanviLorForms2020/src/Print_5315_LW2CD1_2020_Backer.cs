@@ -1,7 +1,8 @@
 namespace LanviLor.Forms2020
 {
-    using WelmeTixInterfaces;
-    using WelmeTixInterfaces.Forms2020;
+    using FireFormInterfaces;
+    using FireFormInterfaces.Forms2020;
+    using FireFormCode;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -53,7 +54,7 @@ namespace LanviLor.Forms2020
             var tempFormsToPrint = new List<List<FieldData>>();
             foreach (var formToPrint in itemsToPrint)
             {
-                var practice = formToPrint as WelmeTixData.Forms2020.W_2C;
+                var practice = formToPrint as FireFormData.Forms2020.W_2C;
                 var fieldData = practice.ToFieldData();
                 tempFormsToPrint.Add(fieldData);
             }
@@ -98,7 +99,7 @@ namespace LanviLor.Forms2020
             var tempFormsToPrint = new List<List<FieldData>>();
             foreach (var formToPrint in itemsToPrint)
             {
-                var practice = formToPrint as WelmeTixData.Forms2020.W_2C;
+                var practice = formToPrint as FireFormData.Forms2020.W_2C;
                 var fieldData = practice.ToFieldData();
                 tempFormsToPrint.Add(fieldData);
             }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using FireFormData.Forms2020;
 using FireFormInterfaces.Forms2020;
+using FireFormCode;
 
 namespace LanviLor.Forms2020
 {
