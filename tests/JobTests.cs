@@ -55,6 +55,19 @@ namespace LanviLorForms2020.Tests
             }
         }
 
+        /// <summary>A bad option or an unknown form type ends the example with a non-zero exit, before anything is written.</summary>
+        [Fact]
+        public void ABadOptionOrFormTypeEndsTheExample()
+        {
+            var json = Path.GetTempFileName();
+            var output = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(json, "{\"FormType\": \"1099-SA\", \"Records\": [{\"Box1\": \"1.00\"}]}");
+            Assert.Equal(1, Example(json, output, "--kind", "Bogus"));
+            File.WriteAllText(json, "{\"FormType\": \"1099-Z\", \"Records\": [{\"Box1\": \"1.00\"}]}");
+            Assert.Equal(1, Example(json, output));
+            Assert.False(Directory.Exists(output));
+        }
+
         private static int Example(params string[] args) =>
             (int)typeof(Host).Assembly.EntryPoint.Invoke(null, new object[] { args });
     }
