@@ -36,10 +36,8 @@ namespace FireFormCode
             var stamper = new PdfStamper(reader, output);
             foreach (var field in data)
             {
-                if (stamper.AcroFields.GetField(field.Name) != null)
-                {
-                    stamper.AcroFields.SetField(field.Name, field.Value ?? "");
-                }
+                // A name the template lacks is skipped: SetField returns false for it.
+                stamper.AcroFields.SetField(field.Name, field.Value ?? "");
             }
             stamper.FormFlattening = true;
             if (isDraft)

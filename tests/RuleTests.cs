@@ -35,11 +35,12 @@ namespace LanviLorForms2020.Tests
             forms.Add(new object());
             var packed = Pdf.Expected(4, formsPerPage, false);
             var same = Pdf.Expected(4, formsPerPage, true);
+            var fields = Pdf.FieldNames(FormType(printer)).Count;
 
             var sameKinds = Enum.GetValues<PrintParameters.FormKindEnum>().Where(kind =>
             {
                 var pdf = Pdf.Run(printer, toPrinter, forms, new PrintParameters { FormKind = kind });
-                var layout = Pdf.Layout(pdf, formsPerPage, Pdf.FieldNames(FormType(printer)).Count);
+                var layout = Pdf.Layout(pdf, formsPerPage, fields);
                 if (!layout.SequenceEqual(packed))
                 {
                     Assert.Equal(same, layout);
