@@ -24,10 +24,11 @@ namespace FireFormCode
 
         public void PrintPdf()
         {
-            Directory.CreateDirectory(PrinterFolder);
+            var folder = PrinterFolder;
+            Directory.CreateDirectory(folder);
             foreach (var file in files)
             {
-                var copy = Path.Combine(PrinterFolder, Path.GetFileNameWithoutExtension(file) + ".pdf");
+                var copy = Path.Combine(folder, Path.GetFileNameWithoutExtension(file) + ".pdf");
                 File.Copy(file, copy, true);
                 Console.WriteLine($"printed {copy} (offset {offset}, size offset {sizeOffset})");
             }

@@ -44,12 +44,13 @@ namespace LanviLorForms2020.Tests
             Assert.Equal(Host.Printers(formType).Select(Host.FileName).OrderBy(n => n), files.Select(Path.GetFileName).OrderBy(n => n));
             var printed = Directory.GetFiles(printerFolder).Select(f => string.Join("|", Pdf.Texts(File.ReadAllBytes(f)))).ToList();
             Assert.Equal(printers, printed.Count);
+            var fields = Pdf.FieldNames(formType);
             foreach (var file in files)
             {
                 var pages = Pdf.Texts(File.ReadAllBytes(file));
                 for (var r = 1; r <= 3; r++)
                 {
-                    Assert.Contains(pages, page => Pdf.FieldNames(formType).All(f => page.Contains($"r{r}{f}")));
+                    Assert.Contains(pages, page => fields.All(f => page.Contains($"r{r}{f}")));
                 }
                 Assert.Contains(string.Join("|", pages), printed);
             }
