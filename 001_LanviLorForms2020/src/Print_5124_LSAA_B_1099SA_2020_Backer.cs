@@ -29,9 +29,8 @@ namespace LanviLor.Forms2020
         //checks if proper form object was provided for the data
         public List<I_1099_SA> ExtractOperableItems(List<object> objects)
         {
-            Type I_1099_Rtype = typeof(I_1099_SA);
-            var operableItems = objects.Where(q => I_1099_Rtype.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
-            return operableItems;
+            var type = typeof(I_1099_SA);
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)

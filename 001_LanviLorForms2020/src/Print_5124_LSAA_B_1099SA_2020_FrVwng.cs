@@ -34,9 +34,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_SA> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_SA);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
-
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -55,13 +53,13 @@ namespace LanviLor.Forms2020
             {
                 // Each item must be a concrete _1099_SA, because ToFieldData is called on the
                 // result of the cast. Any other implementation of I_1099_SA gives null here.
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
             // Federal forms repeat the same recipient in every slot on a page. Other kinds fill
             // the slots with consecutive recipients.
-            List <List<FieldData>> data2Print = FillFormsData(formTextsData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List <List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -100,11 +98,11 @@ namespace LanviLor.Forms2020
              
             foreach (I_1099_SA form in items)
             {
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
-            List<List<FieldData>> data2Print = FillFormsData(formTextsData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List<List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 

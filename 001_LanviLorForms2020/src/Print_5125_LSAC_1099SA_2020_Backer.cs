@@ -30,9 +30,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_SA> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_SA);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
-
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -51,13 +49,13 @@ namespace LanviLor.Forms2020
             {
                 // ToFieldData is reached only through a concrete _1099_SA, because the cast gives
                 // null for other types.
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
             // With 0 slots, the Federal path adds one field list per form, but its copy loop never
             // runs, so each list is empty.
-            List <List<FieldData>> data2Print = FillFormsData(formTextsData, 0, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List <List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -95,11 +93,11 @@ namespace LanviLor.Forms2020
              
             foreach (I_1099_SA form in items)
             {
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
-            List<List<FieldData>> data2Print = FillFormsData(formTextsData, 0, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List<List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 

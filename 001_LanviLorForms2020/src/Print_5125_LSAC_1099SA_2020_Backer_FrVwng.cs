@@ -31,9 +31,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_SA> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_SA);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
-
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -52,13 +50,13 @@ namespace LanviLor.Forms2020
             {
                 // Only concrete _1099_SA objects have ToFieldData called on them. Any other
                 // implementation becomes null at the cast.
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
             // The Federal kind selects the same-recipient layout. With one slot, both modes give
             // one form per page.
-            List <List<FieldData>> data2Print = FillFormsData(formTextsData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List <List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -96,11 +94,11 @@ namespace LanviLor.Forms2020
              
             foreach (I_1099_SA form in items)
             {
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
-            List<List<FieldData>> data2Print = FillFormsData(formTextsData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List<List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 

@@ -32,9 +32,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_SA> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_SA);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
-
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_SA)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -53,13 +51,13 @@ namespace LanviLor.Forms2020
             {
                 // ToFieldData requires a concrete _1099_SA, because the cast yields null for any
                 // other I_1099_SA.
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
             // With Federal, every page holds three copies of one recipient. Otherwise, three
             // recipients share a page.
-            List <List<FieldData>> data2Print = FillFormsData(formTextsData, 3, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List <List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -97,11 +95,11 @@ namespace LanviLor.Forms2020
              
             foreach (I_1099_SA form in items)
             {
-                _1099_SA myType = form as _1099_SA;
-                formTextsData.Add(myType.ToFieldData());
+                _1099_SA record = form as _1099_SA;
+                formTextsData.Add(record.ToFieldData());
             }
 
-            List<List<FieldData>> data2Print = FillFormsData(formTextsData, 3, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
+            List<List<FieldData>> data2Print = FillFormsData(formTextsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Federal);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
