@@ -33,8 +33,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_A> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_A);
-            var queryable = (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
-            return queryable;
+            return (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -53,22 +52,22 @@ namespace LanviLor.Forms2020
 
             // Zero forms per page. For recipient copies, the slot loop in FillFormsData never
             // runs, so each return yields a page with no fields.
-            var data = FillFormsData(combinedData, 0, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
             // The rendered file is read fully into memory before deletion, so the returned stream
             // does not depend on the temporary file.
             var pdfPath = System.IO.Path.GetTempFileName();
-            f2.Save(pdfPath);
+            generate.Save(pdfPath);
 
             MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(pdfPath));
             ms.Position = 0;
@@ -90,23 +89,23 @@ namespace LanviLor.Forms2020
                 combinedData.Add(f.ToFieldData());
             }
 
-            var data = FillFormsData(combinedData, 0, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
-            var pdfPaths = f2.SaveToFiles();
+            var pdfPaths = generate.SaveToFiles();
 
             // The pre-printed offsets align the output with stock that is already printed.
-            var r = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            r.PrintPdf();
+            var render = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>
@@ -124,15 +123,15 @@ namespace LanviLor.Forms2020
                     var page = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var p in source)
+                        foreach (var field in source)
                         {
                             // Cloned so the appended suffix never alters the source fields.
-                            var q = p.Clone();
-                            if (q.Name.Contains("#"))
+                            var fieldCopy = field.Clone();
+                            if (fieldCopy.Name.Contains("#"))
                             {
-                                q.Name = q.Name + i;
+                                fieldCopy.Name = fieldCopy.Name + i;
                             }
-                            page.Add(q);
+                            page.Add(fieldCopy);
                         }
                     }
                     dataList.Add(page);
@@ -144,14 +143,14 @@ namespace LanviLor.Forms2020
                 var page = new List<FieldData>();
                 foreach (var source in data)
                 {
-                    foreach (var p in source)
+                    foreach (var field in source)
                     {
-                        var q = p.Clone();
-                        if (q.Name.Contains("#"))
+                        var fieldCopy = field.Clone();
+                        if (fieldCopy.Name.Contains("#"))
                         {
-                            q.Name = q.Name + count;
+                            fieldCopy.Name = fieldCopy.Name + count;
                         }
-                        page.Add(q);
+                        page.Add(fieldCopy);
                     }
                     // With numberOfFormsPerPage at 0 this test is true after every return. Each
                     // return then gets its own page, with "#" fields suffixed 1.

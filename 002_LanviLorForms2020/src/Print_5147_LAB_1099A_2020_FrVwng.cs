@@ -32,8 +32,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_A> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_A);
-            var queryable = (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
-            return queryable;
+            return (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -52,22 +51,22 @@ namespace LanviLor.Forms2020
 
             // One form per page, so every page holds exactly one return whether or not the copy is
             // for the recipient. "#" fields always end in 1.
-            var data = FillFormsData(combinedData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
             // The file is copied into memory and then deleted, so the caller receives a
             // self-contained stream.
             var pdfPath = System.IO.Path.GetTempFileName();
-            f2.Save(pdfPath);
+            generate.Save(pdfPath);
 
             MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(pdfPath));
             ms.Position = 0;
@@ -89,24 +88,24 @@ namespace LanviLor.Forms2020
                 combinedData.Add(f.ToFieldData());
             }
 
-            var data = FillFormsData(combinedData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
             // This path writes page files that the renderer sends to the printer.
-            var pdfPaths = f2.SaveToFiles();
+            var pdfPaths = generate.SaveToFiles();
 
             // The offsets adjust the position and size of the output for pre-printed stock.
-            var r = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            r.PrintPdf();
+            var render = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>
@@ -124,16 +123,16 @@ namespace LanviLor.Forms2020
                     var page = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var p in source)
+                        foreach (var field in source)
                         {
                             // A clone keeps the caller's field names unchanged when the suffix is
                             // appended.
-                            var q = p.Clone();
-                            if (q.Name.Contains("#"))
+                            var fieldCopy = field.Clone();
+                            if (fieldCopy.Name.Contains("#"))
                             {
-                                q.Name = q.Name + i;
+                                fieldCopy.Name = fieldCopy.Name + i;
                             }
-                            page.Add(q);
+                            page.Add(fieldCopy);
                         }
                     }
                     dataList.Add(page);
@@ -145,14 +144,14 @@ namespace LanviLor.Forms2020
                 var page = new List<FieldData>();
                 foreach (var source in data)
                 {
-                    foreach (var p in source)
+                    foreach (var field in source)
                     {
-                        var q = p.Clone();
-                        if (q.Name.Contains("#"))
+                        var fieldCopy = field.Clone();
+                        if (fieldCopy.Name.Contains("#"))
                         {
-                            q.Name = q.Name + count;
+                            fieldCopy.Name = fieldCopy.Name + count;
                         }
-                        page.Add(q);
+                        page.Add(fieldCopy);
                     }
                     // With one form per page this closes a page after every return. Count drops to
                     // 0 and is then incremented back to 1.

@@ -34,8 +34,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_A> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_A);
-            var queryable = (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
-            return queryable;
+            return (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -55,22 +54,22 @@ namespace LanviLor.Forms2020
 
             // Recipient copies repeat each return on its own page. Other kinds pack up to three
             // different returns onto each page.
-            var data = FillFormsData(combinedData, 3, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
             // The template is rendered to a temporary file, and its bytes are copied into memory
             // before the file is deleted. The returned stream therefore outlives the file.
             var pdfPath = System.IO.Path.GetTempFileName();
-            f2.Save(pdfPath);
+            generate.Save(pdfPath);
 
             MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(pdfPath));
             ms.Position = 0;
@@ -92,25 +91,25 @@ namespace LanviLor.Forms2020
                 combinedData.Add(f.ToFieldData());
             }
 
-            var data = FillFormsData(combinedData, 3, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
             // This path writes page files for the renderer instead of one in-memory PDF.
-            var pdfPaths = f2.SaveToFiles();
+            var pdfPaths = generate.SaveToFiles();
 
             // The pre-printed offsets shift and scale the output so it lines up with forms already
             // printed on the stock.
-            var r = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            r.PrintPdf();
+            var render = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>
@@ -129,16 +128,16 @@ namespace LanviLor.Forms2020
                     var page = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var p in source)
+                        foreach (var field in source)
                         {
                             // Each field is cloned so that renaming it per slot never changes the
                             // caller's field data.
-                            var q = p.Clone();
-                            if (q.Name.Contains("#"))
+                            var fieldCopy = field.Clone();
+                            if (fieldCopy.Name.Contains("#"))
                             {
-                                q.Name = q.Name + i;
+                                fieldCopy.Name = fieldCopy.Name + i;
                             }
-                            page.Add(q);
+                            page.Add(fieldCopy);
                         }
                     }
                     dataList.Add(page);
@@ -152,14 +151,14 @@ namespace LanviLor.Forms2020
                 var page = new List<FieldData>();
                 foreach (var source in data)
                 {
-                    foreach (var p in source)
+                    foreach (var field in source)
                     {
-                        var q = p.Clone();
-                        if (q.Name.Contains("#"))
+                        var fieldCopy = field.Clone();
+                        if (fieldCopy.Name.Contains("#"))
                         {
-                            q.Name = q.Name + count;
+                            fieldCopy.Name = fieldCopy.Name + count;
                         }
-                        page.Add(q);
+                        page.Add(fieldCopy);
                     }
                     if (count >= numberOfFormsPerPage)
                     {

@@ -54,9 +54,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm);
 
 			Assembly asm = Assembly.GetExecutingAssembly();
-			Stream fl = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new(fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -90,9 +90,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm );
 
 			Assembly   asm = Assembly.GetExecutingAssembly( );
-			Stream     fl  = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new( fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -120,7 +120,7 @@ namespace LanviLor.Forms2020 {
 							// field "Name#" on slot 1 becomes "Name#1"; other names pass through
 							// unchanged.
 							if (fieldCopy.Name.Contains("#")) {
-								fieldCopy.Name +=(counter);
+								fieldCopy.Name += counter;
 							}
 							currentData.Add(fieldCopy);
 						}
@@ -134,7 +134,7 @@ namespace LanviLor.Forms2020 {
 					foreach (FieldData field in tempData) {
 						FieldData fieldCopy = field.Clone( );
 						if (fieldCopy.Name.Contains("#")) {
-							fieldCopy.Name +=(counter);
+							fieldCopy.Name += counter;
 						}
 						currentData.Add(fieldCopy);
 					}

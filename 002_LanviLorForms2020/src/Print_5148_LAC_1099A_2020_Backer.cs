@@ -50,9 +50,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm);
 
 			Assembly asm = Assembly.GetExecutingAssembly();
-			Stream fl = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new(fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -85,9 +85,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm);
 
 			Assembly asm = Assembly.GetExecutingAssembly();
-			Stream fl = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new(fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -114,7 +114,7 @@ namespace LanviLor.Forms2020 {
 							// A "#" field name gets the slot number appended to select the copy of
 							// that field on the page, for example "Box1#" to "Box1#2".
 							if (fieldCopy.Name.Contains("#")) {
-								fieldCopy.Name += (counter);
+								fieldCopy.Name += counter;
 							}
 							currentData.Add(fieldCopy);
 						}
@@ -128,7 +128,7 @@ namespace LanviLor.Forms2020 {
 					foreach (FieldData field in tempData) {
 						FieldData fieldCopy = field.Clone();
 						if (fieldCopy.Name.Contains("#")) {
-							fieldCopy.Name += (counter);
+							fieldCopy.Name += counter;
 						}
 						currentData.Add(fieldCopy);
 					}

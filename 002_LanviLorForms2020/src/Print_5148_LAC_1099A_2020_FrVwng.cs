@@ -51,9 +51,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm);
 
 			Assembly asm = Assembly.GetExecutingAssembly();
-			Stream fl = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new(fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -86,9 +86,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm);
 
 			Assembly asm = Assembly.GetExecutingAssembly();
-			Stream fl = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new(fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -117,7 +117,7 @@ namespace LanviLor.Forms2020 {
 							// The "#" suffix picks the slot's field copy, so "Payer#" on slot 1
 							// becomes "Payer#1".
 							if (fieldCopy.Name.Contains("#")) {
-								fieldCopy.Name += (counter);
+								fieldCopy.Name += counter;
 							}
 							currentData.Add(fieldCopy);
 						}
@@ -131,7 +131,7 @@ namespace LanviLor.Forms2020 {
 					foreach (FieldData field in tempData) {
 						FieldData fieldCopy = field.Clone();
 						if (fieldCopy.Name.Contains("#")) {
-							fieldCopy.Name += (counter);
+							fieldCopy.Name += counter;
 						}
 						currentData.Add(fieldCopy);
 					}

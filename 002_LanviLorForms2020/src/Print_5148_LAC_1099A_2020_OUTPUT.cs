@@ -32,8 +32,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_A> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_A);
-            var queryable = (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
-            return queryable;
+            return (from i in objects where type.IsAssignableFrom(i.GetType()) select (I_1099_A)i).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -52,22 +51,22 @@ namespace LanviLor.Forms2020
 
             // Recipient copies put three copies of one return on each page. Otherwise three
             // different returns share a page.
-            var data = FillFormsData(combinedData, 3, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
             // The bytes are read into memory before the temporary file is deleted, so the returned
             // stream stays valid.
             var pdfPath = System.IO.Path.GetTempFileName();
-            f2.Save(pdfPath);
+            generate.Save(pdfPath);
 
             MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(pdfPath));
             ms.Position = 0;
@@ -89,23 +88,23 @@ namespace LanviLor.Forms2020
                 combinedData.Add(f.ToFieldData());
             }
 
-            var data = FillFormsData(combinedData, 3, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+            var data = FillFormsData(combinedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream manifestResourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var f2 = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
+            var generate = new FireFormCode.Generate(manifestResourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.OCR);
 
             foreach (var page in data)
             {
-                f2.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
-            var pdfPaths = f2.SaveToFiles();
+            var pdfPaths = generate.SaveToFiles();
 
             // The pre-printed position and size offsets align the output with preprinted stock.
-            var r = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            r.PrintPdf();
+            var render = new Render(pdfPaths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>
@@ -123,15 +122,15 @@ namespace LanviLor.Forms2020
                     var page = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var p in source)
+                        foreach (var field in source)
                         {
                             // Cloning keeps renames from touching the caller's data.
-                            var q = p.Clone();
-                            if (q.Name.Contains("#"))
+                            var fieldCopy = field.Clone();
+                            if (fieldCopy.Name.Contains("#"))
                             {
-                                q.Name = q.Name + i;
+                                fieldCopy.Name = fieldCopy.Name + i;
                             }
-                            page.Add(q);
+                            page.Add(fieldCopy);
                         }
                     }
                     dataList.Add(page);
@@ -145,14 +144,14 @@ namespace LanviLor.Forms2020
                 var page = new List<FieldData>();
                 foreach (var source in data)
                 {
-                    foreach (var p in source)
+                    foreach (var field in source)
                     {
-                        var q = p.Clone();
-                        if (q.Name.Contains("#"))
+                        var fieldCopy = field.Clone();
+                        if (fieldCopy.Name.Contains("#"))
                         {
-                            q.Name = q.Name + count;
+                            fieldCopy.Name = fieldCopy.Name + count;
                         }
-                        page.Add(q);
+                        page.Add(fieldCopy);
                     }
                     if (count >= numberOfFormsPerPage)
                     {

@@ -52,9 +52,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm);
 
 			Assembly asm = Assembly.GetExecutingAssembly();
-			Stream fl = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new(fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -88,9 +88,9 @@ namespace LanviLor.Forms2020 {
 			List<List<FieldData>> data = FillFormsData(transformedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OCRForm);
 
 			Assembly asm = Assembly.GetExecutingAssembly();
-			Stream fl = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream template = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate gen = new(fl, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
+			Generate gen = new(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CMYK);
 
 			foreach (List<FieldData> page in data) {
 				gen.ApplyDataToPage(page);
@@ -119,7 +119,7 @@ namespace LanviLor.Forms2020 {
 							// The slot number is appended to "#" field names, for example "Date#"
 							// becomes "Date#1".
 							if (fieldCopy.Name.Contains("#")) {
-								fieldCopy.Name += (counter);
+								fieldCopy.Name += counter;
 							}
 							currentData.Add(fieldCopy);
 						}
@@ -133,7 +133,7 @@ namespace LanviLor.Forms2020 {
 					foreach (FieldData field in tempData) {
 						FieldData fieldCopy = field.Clone();
 						if (fieldCopy.Name.Contains("#")) {
-							fieldCopy.Name += (counter);
+							fieldCopy.Name += counter;
 						}
 						currentData.Add(fieldCopy);
 					}
