@@ -12,7 +12,7 @@ namespace LanviLor.Forms2020
 	/// <summary>
 	/// Printn form 
 	/// </summary>
-	[FormType("W-2G"), FormYear((Int16)2020), Print("5232_LW2GC-W2G-2019-Backer-FrVwng.pdf")]
+	[FormType("W-2G"), FormYear(2020), Print("5232_LW2GC-W2G-2019-Backer-FrVwng.pdf")]
 	public class Print_5232_LW2GC_W2G_2019_Backer_FrVwng : IPrint
 	{
 		public const string RESOURCE_NAME = "53455852-41bc-4757-918e-78dfac8cc397";
@@ -25,8 +25,7 @@ namespace LanviLor.Forms2020
 		public List<IW_2G> ExtractOperableItems(List<Object> objects)
 		{
 			var formType = typeof(IW_2G);
-			var filteredObjects = objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
-			return filteredObjects;
+			return objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
 		}
 
 		/// <summary>
@@ -46,14 +45,14 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
 			// With one form per page each record becomes its own page; every field whose name
 			// holds "#" gets the suffix 1.
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2019_Backer_FrVwng.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -91,12 +90,12 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2019_Backer_FrVwng.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -143,7 +142,7 @@ namespace LanviLor.Forms2020
 			}
 			else
 			{
-				var pageNum = 1;
+				var slot = 1;
 				var formData = new List<FieldData>();
 				foreach (var rec in data)
 				{
@@ -151,22 +150,22 @@ namespace LanviLor.Forms2020
 					{
 						var fd = frmData.Clone();
 						if (fd.Name.Contains("#"))
-							fd.Name += pageNum;
+							fd.Name += slot;
 
 						formData.Add(fd);
 					}
 
-					// Once the last slot is used the page is closed; pageNum is reset to 0 so the
+					// Once the last slot is used the page is closed; slot is reset to 0 so the
 					// increment below starts the next page at 1.
-					if (pageNum >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
 						retVal.Add(formData);
 
-						pageNum = 0;
+						slot = 0;
 						formData = new List<FieldData>();
 					}
 
-					pageNum++;
+					slot++;
 				}
 
 				// A partly filled last page is still emitted.

@@ -12,7 +12,7 @@ namespace LanviLor.Forms2020
 	/// <summary>
 	/// Printn form 
 	/// </summary>
-	[FormType("W-2G"), FormYear((Int16)2020), Print("5232_LW2GC-W2G-2019-FrVwng.pdf")]
+	[FormType("W-2G"), FormYear(2020), Print("5232_LW2GC-W2G-2019-FrVwng.pdf")]
 	public class Print_5232_LW2GC_W2G_2019_FrVwng : IPrint
 	{
 		public const string RESOURCE_NAME = "7657510c-4014-431b-8e47-5f59374083e0";
@@ -24,8 +24,7 @@ namespace LanviLor.Forms2020
 		public List<IW_2G> ExtractOperableItems(List<Object> objects)
 		{
 			var formType = typeof(IW_2G);
-			var filteredObjects = objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
-			return filteredObjects;
+			return objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
 		}
 
 		/// <summary>
@@ -44,14 +43,14 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
 			// FORMS_PER_PAGE is 1, so each record gets a page of its own and its "#" fields end in
 			// 1 in both modes.
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2019_FrVwng.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -86,12 +85,12 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2019_FrVwng.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -138,7 +137,7 @@ namespace LanviLor.Forms2020
 			}
 			else
 			{
-				var pageNum = 1;
+				var slot = 1;
 				var formData = new List<FieldData>();
 				foreach (var rec in data)
 				{
@@ -146,22 +145,22 @@ namespace LanviLor.Forms2020
 					{
 						var fd = frmData.Clone();
 						if (fd.Name.Contains("#"))
-							fd.Name += pageNum;
+							fd.Name += slot;
 
 						formData.Add(fd);
 					}
 
-					// Reaching the slot count closes the page; setting pageNum to 0 lets the
+					// Reaching the slot count closes the page; setting slot to 0 lets the
 					// increment below restart at 1.
-					if (pageNum >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
 						retVal.Add(formData);
 
-						pageNum = 0;
+						slot = 0;
 						formData = new List<FieldData>();
 					}
 
-					pageNum++;
+					slot++;
 				}
 
 				// A trailing page with fewer records than slots is still added.

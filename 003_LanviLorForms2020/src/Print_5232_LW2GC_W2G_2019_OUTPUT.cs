@@ -12,7 +12,7 @@ namespace LanviLor.Forms2020
 	/// <summary>
 	/// Printn form 
 	/// </summary>
-	[FormType("W-2G"), FormYear((Int16)2020), Print("5232_LW2GC-W2G-2019-OUTPUT.pdf")]
+	[FormType("W-2G"), FormYear(2020), Print("5232_LW2GC-W2G-2019-OUTPUT.pdf")]
 	public class Print_5232_LW2GC_W2G_2019_OUTPUT : IPrint
 	{
 		/// <summary>
@@ -28,8 +28,7 @@ namespace LanviLor.Forms2020
 		public List<IW_2G> ExtractOperableItems(List<Object> objects)
 		{
 			var formType = typeof(IW_2G);
-			var filteredObjects = objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
-			return filteredObjects;
+			return objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
 		}
 
 		/// <summary>
@@ -48,14 +47,14 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
 			// Recipient mode puts the same record in both slots of a page; otherwise records pair
 			// up, e.g. five records give pages (1,2), (3,4), (5).
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2019_OUTPUT.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -90,12 +89,12 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2019_OUTPUT.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -142,7 +141,7 @@ namespace LanviLor.Forms2020
 			}
 			else
 			{
-				var pageNum = 1;
+				var slot = 1;
 				var formData = new List<FieldData>();
 				foreach (var rec in data)
 				{
@@ -150,22 +149,22 @@ namespace LanviLor.Forms2020
 					{
 						var fd = frmData.Clone();
 						if (fd.Name.Contains("#"))
-							fd.Name += pageNum;
+							fd.Name += slot;
 
 						formData.Add(fd);
 					}
 
-					// Once both slots are filled the page is stored, and pageNum goes to 0 so the
+					// Once both slots are filled the page is stored, and slot goes to 0 so the
 					// increment brings it back to 1.
-					if (pageNum >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
 						retVal.Add(formData);
 
-						pageNum = 0;
+						slot = 0;
 						formData = new List<FieldData>();
 					}
 
-					pageNum++;
+					slot++;
 				}
 
 				// With an odd record count the last page carries only slot 1 and is still added.

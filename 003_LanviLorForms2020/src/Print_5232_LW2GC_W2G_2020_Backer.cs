@@ -12,7 +12,7 @@ namespace LanviLor.Forms2020
 	/// <summary>
 	/// Printn form 
 	/// </summary>
-	[FormType("W-2G"), FormYear((Int16)2020), Print("5232_LW2GC-W2G-2020-Backer.pdf")]
+	[FormType("W-2G"), FormYear(2020), Print("5232_LW2GC-W2G-2020-Backer.pdf")]
 	public class Print_5232_LW2GC_W2G_2020_Backer : IPrint
 	{
 		/// <summary>
@@ -29,8 +29,7 @@ namespace LanviLor.Forms2020
 		public List<IW_2G> ExtractOperableItems(List<Object> objects)
 		{
 			var formType = typeof(IW_2G);
-			var filteredObjects = objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
-			return filteredObjects;
+			return objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (IW_2G)q).ToList();
 		}
 
 		/// <summary>
@@ -49,12 +48,12 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2020_Backer.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -89,12 +88,12 @@ namespace LanviLor.Forms2020
 			var allData = new List<List<FieldData>>();
 			foreach (var form in operableForms)
 			{
-				var fireFormData = form as FireFormData.Forms2020.W_2G;
+				var record = form as FireFormData.Forms2020.W_2G;
 
-				allData.Add(fireFormData.ToFieldData());
+				allData.Add(record.ToFieldData());
 			}
 
-			var dataForInput = FillFormsData(allData, Print_5232_LW2GC_W2G_2020_Backer.FORMS_PER_PAGE,
+			var dataForInput = FillFormsData(allData, FORMS_PER_PAGE,
 				parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 			var executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			var resourceStream = executingAssembly.GetManifestResourceStream(RESOURCE_NAME);
@@ -141,7 +140,7 @@ namespace LanviLor.Forms2020
 			}
 			else
 			{
-				var pageNum = 1;
+				var slot = 1;
 				var formData = new List<FieldData>();
 				foreach (var rec in data)
 				{
@@ -149,22 +148,22 @@ namespace LanviLor.Forms2020
 					{
 						var fd = frmData.Clone();
 						if (fd.Name.Contains("#"))
-							fd.Name += pageNum;
+							fd.Name += slot;
 
 						formData.Add(fd);
 					}
 
 					// With 0 slots this test is always true, so no page ever holds more than one
 					// record.
-					if (pageNum >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
 						retVal.Add(formData);
 
-						pageNum = 0;
+						slot = 0;
 						formData = new List<FieldData>();
 					}
 
-					pageNum++;
+					slot++;
 				}
 
 				// Any leftover fields form a final page.
