@@ -34,13 +34,11 @@ namespace LanviLor.Forms2020
         /// </summary>
         public List<I_1099_LTC> ExtractOperableItems(List<object> objects)
         {
-            var validTypeObjects = typeof(I_1099_LTC);
-            var eformsData = objects
-                .Where(q => validTypeObjects.IsAssignableFrom(q.GetType()))
+            var type = typeof(I_1099_LTC);
+            return objects
+                .Where(q => type.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_LTC)q)
                 .ToList();
-
-            return eformsData;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -53,7 +51,7 @@ namespace LanviLor.Forms2020
             foreach (var eform in eformsData)
             {
                 // The concrete type supplies ToFieldData.
-                var eFormImplementation = (eform as _1099_LTC);
+                var eFormImplementation = eform as _1099_LTC;
                 fieldsData.Add(eFormImplementation.ToFieldData());
             }
 
@@ -82,7 +80,7 @@ namespace LanviLor.Forms2020
             var fieldsData = new List<List<FieldData>>();
             foreach (var eform in eformsData)
             {
-                var eFormImplementation = (eform as _1099_LTC);
+                var eFormImplementation = eform as _1099_LTC;
                 fieldsData.Add(eFormImplementation.ToFieldData());
             }
 

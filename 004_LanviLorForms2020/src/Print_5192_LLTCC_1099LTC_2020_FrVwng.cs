@@ -31,9 +31,8 @@ namespace LanviLor.Forms2020
         public List<I_1099_LTC> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_LTC);
-            var forms = objects.Where(q => type.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => type.IsAssignableFrom(q.GetType()))
                                .Select(q => (I_1099_LTC)q).ToList();
-            return forms;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -45,26 +44,26 @@ namespace LanviLor.Forms2020
 
             // This cast requires the concrete _1099_LTC class. Any other I_1099_LTC implementation
             // throws here.
-            foreach (FireFormData.Forms2020._1099_LTC z5192_LLTCC in operableItems)
+            foreach (FireFormData.Forms2020._1099_LTC record in operableItems)
             {
-                data.Add(z5192_LLTCC.ToFieldData());
+                data.Add(record.ToFieldData());
             }
             var dataFilled = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind
 
                 == PrintParameters.FormKindEnum.ClientCopy);
 
             Assembly asm = Assembly.GetExecutingAssembly();
-            var tpdf = (asm.GetManifestResourceStream(RESOURCE_NAME));
-            Generate g = new Generate(tpdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.FillOnly);
+            var template = asm.GetManifestResourceStream(RESOURCE_NAME);
+            Generate generate = new Generate(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.FillOnly);
 
-            foreach (var pg in dataFilled)
+            foreach (var pageData in dataFilled)
             {
-                g.ApplyDataToPage(pg);
+                generate.ApplyDataToPage(pageData);
             }
             // Generate only saves to a file path. The bytes are copied into memory and the file is
             // deleted before returning.
             var tempFileName = Path.GetTempFileName();
-            g.Save(tempFileName);
+            generate.Save(tempFileName);
 
             var mem = new MemoryStream(File.ReadAllBytes(tempFileName));
             mem.Position = 0;
@@ -79,22 +78,22 @@ namespace LanviLor.Forms2020
                 throw new Exception("No printable forms found");
             var data = new List<List<FieldData>>();
 
-            foreach (FireFormData.Forms2020._1099_LTC z5192_LLTCC in operableItems)
+            foreach (FireFormData.Forms2020._1099_LTC record in operableItems)
             {
-                data.Add(z5192_LLTCC.ToFieldData());
+                data.Add(record.ToFieldData());
             }
             var dataFilled = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind 
                 == PrintParameters.FormKindEnum.ClientCopy);
 
             Assembly asm = Assembly.GetExecutingAssembly();
-            var tpdf =(asm.GetManifestResourceStream(RESOURCE_NAME));
-            Generate g = new Generate(tpdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.FillOnly);
+            var template = asm.GetManifestResourceStream(RESOURCE_NAME);
+            Generate generate = new Generate(template, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.FillOnly);
 
-            foreach (var pg in dataFilled)
+            foreach (var pageData in dataFilled)
             {
-                g.ApplyDataToPage(pg);
+                generate.ApplyDataToPage(pageData);
             }
-            var fileNames = g.SaveToFiles();
+            var fileNames = generate.SaveToFiles();
 
 
             var render = new Render(fileNames, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
@@ -119,10 +118,10 @@ namespace LanviLor.Forms2020
                     {
                         foreach (var item in page)
                         {
-                            var t = item.Clone();
-                            if (t.Name.Contains("#"))
-                                t.Name += i;
-                            newPage.Add(t);
+                            var fieldCopy = item.Clone();
+                            if (fieldCopy.Name.Contains("#"))
+                                fieldCopy.Name += i;
+                            newPage.Add(fieldCopy);
                         }
                     }
                     newData.Add(newPage);
@@ -136,10 +135,10 @@ namespace LanviLor.Forms2020
                 {
                     foreach (var item in page)
                     {
-                        var t = item.Clone();
-                        if (t.Name.Contains("#"))
-                            t.Name += currentForm;
-                        newPage.Add(t);
+                        var fieldCopy = item.Clone();
+                        if (fieldCopy.Name.Contains("#"))
+                            fieldCopy.Name += currentForm;
+                        newPage.Add(fieldCopy);
                     }
 
                     // When a page is full it is flushed and the counter is reset to 0. The

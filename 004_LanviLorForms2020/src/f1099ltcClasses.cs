@@ -33,12 +33,10 @@ namespace LanviLor.Forms2020
         {
             Type printable = typeof(I_1099_LTC);
 
-            List<I_1099_LTC> operable = objects
+            return objects
                 .Where(q => printable.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_LTC)q)
                 .ToList();
-
-            return operable;
         }
 
         /// <summary>
@@ -259,12 +257,10 @@ namespace LanviLor.Forms2020
         {
             Type printable = typeof(I_1099_LTC);
 
-            List<I_1099_LTC> operable = objects
+            return objects
                 .Where(q => printable.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_LTC)q)
                 .ToList();
-
-            return operable;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -442,12 +438,10 @@ namespace LanviLor.Forms2020
         {
             Type printable = typeof(I_1099_LTC);
 
-            List<I_1099_LTC> operable = objects
+            return objects
                 .Where(q => printable.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_LTC)q)
                 .ToList();
-
-            return operable;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -622,12 +616,10 @@ namespace LanviLor.Forms2020
         {
             Type printable = typeof(I_1099_LTC);
 
-            List<I_1099_LTC> operable = objects
+            return objects
                 .Where(q => printable.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_LTC)q)
                 .ToList();
-
-            return operable;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
