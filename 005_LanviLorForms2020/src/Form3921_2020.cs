@@ -30,13 +30,11 @@ namespace LanviLor.Forms2020
 
         public List<I_3921> ExtractOperableItems(List<object> objects)
         {
-            Type source = typeof(I_3921);
+            Type type = typeof(I_3921);
 
             // A null element in the list would throw on GetType. Other objects that do not
             // implement I_3921 are dropped without an error.
-            List<I_3921> temp = objects.Where(q => source.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
-
-            return temp;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
         }
 
 
@@ -55,9 +53,9 @@ namespace LanviLor.Forms2020
             {
                 // With "as", an item that implements I_3921 but is not a _3921 gives null here,
                 // and the ToFieldData call on the next line then throws.
-                _3921 cast_iter = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
+                _3921 record = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
 
-                castedItems.Add(cast_iter.ToFieldData());
+                castedItems.Add(record.ToFieldData());
 
             }
 
@@ -73,20 +71,20 @@ namespace LanviLor.Forms2020
             var stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
             // The last argument is true only when the output goes to a printer. The same flag is
             // passed whether the result ends up as a returned PDF or as a print job.
-            var formType = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
+            var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
 
             foreach (var iter in data)
             {
                 // Each entry in data is applied as one page, in record order, so the page order
                 // follows the input order.
-                formType.ApplyDataToPage(iter);
+                generate.ApplyDataToPage(iter);
             }
 
 
             // GetTempFileName creates an empty file on disk. Save then writes the PDF into that
             // file.
             var targetFilePath = System.IO.Path.GetTempFileName();
-            formType.Save(targetFilePath);
+            generate.Save(targetFilePath);
             // The whole file is copied into memory before it is deleted, so the returned stream no
             // longer depends on the temporary file.
             var memoryStream = new System.IO.MemoryStream(System.IO.File.ReadAllBytes(targetFilePath));
@@ -108,9 +106,9 @@ namespace LanviLor.Forms2020
 
             foreach (var iter in items)
             {
-                _3921 cast_iter = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
+                _3921 record = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
 
-                castedItems.Add(cast_iter.ToFieldData());
+                castedItems.Add(record.ToFieldData());
 
             }
 
@@ -122,16 +120,16 @@ namespace LanviLor.Forms2020
             //Get the PrintResource instance
             System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var formType = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
+            var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
 
             foreach (var iter in data)
             {
-                formType.ApplyDataToPage(iter);
+                generate.ApplyDataToPage(iter);
             }
 
 
             //Attention!! SaveToFiles returns a collection of generated files- currently only one file will be generated
-            var files = formType.SaveToFiles();
+            var files = generate.SaveToFiles();
 
             // The pre-printed offsets are passed on only when printing. PrintToPDF does not use
             // them.
@@ -249,11 +247,9 @@ namespace LanviLor.Forms2020
 
         public List<I_3921> ExtractOperableItems(List<object> objects)
         {
-            Type source = typeof(I_3921);
+            Type type = typeof(I_3921);
 
-            List<I_3921> temp = objects.Where(q => source.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
-
-            return temp;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
         }
 
 
@@ -271,9 +267,9 @@ namespace LanviLor.Forms2020
             {
                 // Only _3921 instances work here; any other I_3921 gives null, and the call below
                 // then throws.
-                _3921 cast_iter = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
+                _3921 record = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
 
-                castedItems.Add(cast_iter.ToFieldData());
+                castedItems.Add(record.ToFieldData());
 
             }
 
@@ -286,18 +282,18 @@ namespace LanviLor.Forms2020
             System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
             // The stream is null if no embedded resource has exactly this name.
             var stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var formType = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
+            var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
 
             foreach (var iter in data)
             {
-                formType.ApplyDataToPage(iter);
+                generate.ApplyDataToPage(iter);
             }
 
 
             // The temporary file exists only between Save and Delete, and its bytes are fully
             // copied into memory first.
             var targetFilePath = System.IO.Path.GetTempFileName();
-            formType.Save(targetFilePath);
+            generate.Save(targetFilePath);
             var memoryStream = new System.IO.MemoryStream(System.IO.File.ReadAllBytes(targetFilePath));
             memoryStream.Position = 0;
             System.IO.File.Delete(targetFilePath);
@@ -316,9 +312,9 @@ namespace LanviLor.Forms2020
 
             foreach (var iter in items)
             {
-                _3921 cast_iter = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
+                _3921 record = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
 
-                castedItems.Add(cast_iter.ToFieldData());
+                castedItems.Add(record.ToFieldData());
 
             }
 
@@ -330,16 +326,16 @@ namespace LanviLor.Forms2020
             //Get the PrintResource instance
             System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var formType = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
+            var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
 
             foreach (var iter in data)
             {
-                formType.ApplyDataToPage(iter);
+                generate.ApplyDataToPage(iter);
             }
 
 
             //Attention!! SaveToFiles returns a collection of generated files- currently only one file will be generated
-            var files = formType.SaveToFiles();
+            var files = generate.SaveToFiles();
 
             Render renderer = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             renderer.PrintPdf();
@@ -434,11 +430,9 @@ namespace LanviLor.Forms2020
 
         public List<I_3921> ExtractOperableItems(List<object> objects)
         {
-            Type source = typeof(I_3921);
+            Type type = typeof(I_3921);
 
-            List<I_3921> temp = objects.Where(q => source.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
-
-            return temp;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
         }
 
 
@@ -455,9 +449,9 @@ namespace LanviLor.Forms2020
             foreach (var iter in items)
             {
                 // Other I_3921 implementations give null here, and ToFieldData then throws.
-                _3921 cast_iter = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
+                _3921 record = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
 
-                castedItems.Add(cast_iter.ToFieldData());
+                castedItems.Add(record.ToFieldData());
 
             }
 
@@ -470,16 +464,16 @@ namespace LanviLor.Forms2020
             System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
             // The resource name must match exactly, otherwise the stream is null.
             var stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var formType = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
+            var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
 
             foreach (var iter in data)
             {
-                formType.ApplyDataToPage(iter);
+                generate.ApplyDataToPage(iter);
             }
 
 
             var targetFilePath = System.IO.Path.GetTempFileName();
-            formType.Save(targetFilePath);
+            generate.Save(targetFilePath);
             // The bytes are copied before deletion, so the returned stream stands on its own.
             var memoryStream = new System.IO.MemoryStream(System.IO.File.ReadAllBytes(targetFilePath));
             memoryStream.Position = 0;
@@ -499,9 +493,9 @@ namespace LanviLor.Forms2020
 
             foreach (var iter in items)
             {
-                _3921 cast_iter = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
+                _3921 record = iter as _3921;  // NOTE: this controls what internal IRS form type will result - use the same types as in IRS objects, eg IRSW2, IRS1099R, etc ...
 
-                castedItems.Add(cast_iter.ToFieldData());
+                castedItems.Add(record.ToFieldData());
 
             }
 
@@ -513,16 +507,16 @@ namespace LanviLor.Forms2020
             //Get the PrintResource instance
             System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var stream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var formType = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
+            var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Printer);
 
             foreach (var iter in data)
             {
-                formType.ApplyDataToPage(iter);
+                generate.ApplyDataToPage(iter);
             }
 
 
             //Attention!! SaveToFiles returns a collection of generated files- currently only one file will be generated
-            var files = formType.SaveToFiles();
+            var files = generate.SaveToFiles();
 
             Render renderer = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             renderer.PrintPdf();

@@ -32,9 +32,7 @@ namespace LanviLor.Forms2020
         public List<I_3921> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_3921);
-            var selectedObjects = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
-
-            return selectedObjects;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3921)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -59,23 +57,23 @@ namespace LanviLor.Forms2020
 
             // Same-recipient layout is used only when FormKind is CopyA. Every other kind packs
             // different forms onto a page.
-            List<List<FieldData>> FILLED_FORMS = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.CopyA);
+            List<List<FieldData>> filledPages = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.CopyA);
 
             System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
             Stream pdfTemplate = _assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            Generate pdf = new Generate(pdfTemplate, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Pdf);
+            Generate generate = new Generate(pdfTemplate, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Pdf);
 
-            foreach (var FORM in FILLED_FORMS)
+            foreach (var page in filledPages)
             {
-                pdf.ApplyDataToPage(FORM);
+                generate.ApplyDataToPage(page);
             }
 
             // The document is saved to a temp file and read back fully, so the returned stream no
             // longer depends on that file once it is deleted.
             string fn = Path.GetTempFileName();
 
-            pdf.Save(fn);
+            generate.Save(fn);
             var ms = new MemoryStream(File.ReadAllBytes(fn));
             ms.Position = 0;
             File.Delete(fn);
@@ -99,21 +97,21 @@ namespace LanviLor.Forms2020
                 data.Add(form.ToFieldData());
             }
 
-            List<List<FieldData>> FILLED_FORMS = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.CopyA);
+            List<List<FieldData>> filledPages = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.CopyA);
 
             System.Reflection.Assembly _assembly = System.Reflection.Assembly.GetExecutingAssembly();
             Stream pdfTemplate = _assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            Generate pdf = new Generate(pdfTemplate, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Pdf);
+            Generate generate = new Generate(pdfTemplate, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Pdf);
 
-            foreach (var FORM in FILLED_FORMS)
+            foreach (var page in filledPages)
             {
-                pdf.ApplyDataToPage(FORM);
+                generate.ApplyDataToPage(page);
             }
-            List<string> fileList = pdf.SaveToFiles();
+            List<string> fileList = generate.SaveToFiles();
 
-            Render pr = new Render(fileList, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            pr.PrintPdf();
+            Render render = new Render(fileList, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>
