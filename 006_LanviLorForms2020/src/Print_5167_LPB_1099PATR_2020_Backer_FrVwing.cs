@@ -38,8 +38,7 @@ namespace LanviLor.Forms2020
     public List<I_1099_PATR> ExtractOperableItems(List<object> objects)
     {
       var formType = typeof(I_1099_PATR);
-      List<I_1099_PATR> items = objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_PATR)q).ToList();
-      return (items);
+      return objects.Where(q => formType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_PATR)q).ToList();
     }
 
 
@@ -54,12 +53,12 @@ namespace LanviLor.Forms2020
       }
 
       List<List<FieldData>> data = new List<List<FieldData>>();
-      foreach (var i in items)
+      foreach (var item in items)
       {
         // Every item must be the concrete _1099_PATR class. Any other implementer of the interface
         // comes back null from this cast.
-        FireFormData.Forms2020._1099_PATR q = i as FireFormData.Forms2020._1099_PATR;
-        data.Add(q.ToFieldData());
+        FireFormData.Forms2020._1099_PATR record = item as FireFormData.Forms2020._1099_PATR;
+        data.Add(record.ToFieldData());
       }
       // Fix the number of forms to the number of forms
       // in the resource.
@@ -73,9 +72,9 @@ namespace LanviLor.Forms2020
       Generate gen = new Generate(fileStream, parameters.IsDraft,
         parameters.PrintType == PrintParameters.PrintTypeEnum.Backer);
 
-      foreach (var dd in dataToPrint)
+      foreach (var page in dataToPrint)
       {
-        gen.ApplyDataToPage(dd);
+        gen.ApplyDataToPage(page);
       }
 
       // Save the document to a temporary file
@@ -104,10 +103,10 @@ namespace LanviLor.Forms2020
         throw new Exception("No printable forms found");
       }  
       List<List<FieldData>> data = new List<List<FieldData>>();
-      foreach (var i in items)
+      foreach (var item in items)
       {
-        FireFormData.Forms2020._1099_PATR q = i as FireFormData.Forms2020._1099_PATR;
-        data.Add(q.ToFieldData());
+        FireFormData.Forms2020._1099_PATR record = item as FireFormData.Forms2020._1099_PATR;
+        data.Add(record.ToFieldData());
       }
 
       var dataToPrint = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy);
@@ -119,9 +118,9 @@ namespace LanviLor.Forms2020
       // Make a PDF document out of the resource stream
       Generate gen = new Generate(fileStream, parameters.IsDraft,
         parameters.PrintType == PrintParameters.PrintTypeEnum.Backer);
-      foreach (var dd in dataToPrint)
+      foreach (var page in dataToPrint)
       {
-        gen.ApplyDataToPage(dd);
+        gen.ApplyDataToPage(page);
       }
 
       // Save the document to files for printing
@@ -129,8 +128,8 @@ namespace LanviLor.Forms2020
 
       // The pre-printed offsets are passed through unchanged so the printout lines up with the
       // envelope window.
-      Render r = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-      r.PrintPdf(); 
+      Render render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+      render.PrintPdf(); 
     }
 
     /// <summary>
