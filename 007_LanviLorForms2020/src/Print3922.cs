@@ -35,13 +35,11 @@ namespace LanviLor.Forms2020
         /// </summary>
         public List<I_3922> ExtractOperableItems(List<Object> objects)
         {
-            Type i_3922Type = typeof(I_3922);
+            Type type = typeof(I_3922);
 
-            var result = objects
-                .Where(q => i_3922Type.IsAssignableFrom(q.GetType()))
+            return objects
+                .Where(q => type.IsAssignableFrom(q.GetType()))
                 .Select(q => q as I_3922).ToList();
-
-            return result;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -72,8 +70,8 @@ namespace LanviLor.Forms2020
             var assembly = Assembly.GetExecutingAssembly();
             // The template is embedded in this assembly under RESOURCE_NAME. If no resource has
             // that name the stream is null.
-            var resource = assembly.GetManifestResourceStream(Print_3922A_2020_CopyA_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             // Pages are applied in the order FillFormsData returns them, which follows the order
             // of the input forms.
@@ -116,8 +114,8 @@ namespace LanviLor.Forms2020
             var fillData = this.FillFormsData(parsedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.EmployerCopy);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resource = assembly.GetManifestResourceStream(Print_3922A_2020_CopyA_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             foreach (var page in fillData)
             {
@@ -148,14 +146,14 @@ namespace LanviLor.Forms2020
 
             if (sameRecipientPerPage)
             {
-                foreach (var page in data)
+                foreach (var form in data)
                 {
                     List<FieldData> filledPage = new List<FieldData>();
                     // With numberOfFormsPerPage at 0 this loop never runs, and each form yields
                     // one page with no fields.
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var field in page)
+                        foreach (var field in form)
                         {
                             // Each slot clones the field, so renaming never touches the source
                             // list. The same source field is reused for every slot, and without
@@ -175,9 +173,9 @@ namespace LanviLor.Forms2020
                 // i is the 1-based slot the next form goes into on the current page.
                 int i = 1;
                 List<FieldData> filledPage = new List<FieldData>();
-                foreach (var page in data)
+                foreach (var form in data)
                 {
-                    foreach (var field in page)
+                    foreach (var field in form)
                     {
                         FieldData newField = field.Clone();
                         if (newField.Name.Contains("#"))
@@ -228,13 +226,11 @@ namespace LanviLor.Forms2020
 
         public List<I_3922> ExtractOperableItems(List<Object> objects)
         {
-            Type i_3922Type = typeof(I_3922);
+            Type type = typeof(I_3922);
 
-            var result = objects
-                .Where(q => i_3922Type.IsAssignableFrom(q.GetType()))
+            return objects
+                .Where(q => type.IsAssignableFrom(q.GetType()))
                 .Select(q => q as I_3922).ToList();
-
-            return result;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -257,8 +253,8 @@ namespace LanviLor.Forms2020
             var fillData = this.FillFormsData(parsedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.EmployerCopy);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             foreach (var page in fillData)
             {
@@ -294,8 +290,8 @@ namespace LanviLor.Forms2020
             var fillData = this.FillFormsData(parsedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.EmployerCopy);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_OUTPUT.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             foreach (var page in fillData)
             {
@@ -319,12 +315,12 @@ namespace LanviLor.Forms2020
 
             if (sameRecipientPerPage)
             {
-                foreach (var page in data)
+                foreach (var form in data)
                 {
                     List<FieldData> filledPage = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var field in page)
+                        foreach (var field in form)
                         {
                             FieldData newField = field.Clone();
                             if (newField.Name.Contains("#"))
@@ -340,9 +336,9 @@ namespace LanviLor.Forms2020
             {
                 int i = 1;
                 List<FieldData> filledPage = new List<FieldData>();
-                foreach (var page in data)
+                foreach (var form in data)
                 {
-                    foreach (var field in page)
+                    foreach (var field in form)
                     {
                         FieldData newField = field.Clone();
                         if (newField.Name.Contains("#"))
@@ -390,13 +386,11 @@ namespace LanviLor.Forms2020
 
         public List<I_3922> ExtractOperableItems(List<Object> objects)
         {
-            Type i_3922Type = typeof(I_3922);
+            Type type = typeof(I_3922);
 
-            var result = objects
-                .Where(q => i_3922Type.IsAssignableFrom(q.GetType()))
+            return objects
+                .Where(q => type.IsAssignableFrom(q.GetType()))
                 .Select(q => q as I_3922).ToList();
-
-            return result;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -419,8 +413,8 @@ namespace LanviLor.Forms2020
             var fillData = this.FillFormsData(parsedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.EmployerCopy);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             foreach (var page in fillData)
             {
@@ -456,8 +450,8 @@ namespace LanviLor.Forms2020
             var fillData = this.FillFormsData(parsedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.EmployerCopy);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             foreach (var page in fillData)
             {
@@ -477,13 +471,13 @@ namespace LanviLor.Forms2020
 
             if (sameRecipientPerPage)
             {
-                foreach (var page in data)
+                foreach (var form in data)
                 {
                     List<FieldData> filledPage = new List<FieldData>();
                     // Never runs when FORMS_PER_PAGE is 0, so no fields are added to the page.
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var field in page)
+                        foreach (var field in form)
                         {
                             FieldData newField = field.Clone();
                             if (newField.Name.Contains("#"))
@@ -499,9 +493,9 @@ namespace LanviLor.Forms2020
             {
                 int i = 1;
                 List<FieldData> filledPage = new List<FieldData>();
-                foreach (var page in data)
+                foreach (var form in data)
                 {
-                    foreach (var field in page)
+                    foreach (var field in form)
                     {
                         FieldData newField = field.Clone();
                         if (newField.Name.Contains("#"))
@@ -548,13 +542,11 @@ namespace LanviLor.Forms2020
 
         public List<I_3922> ExtractOperableItems(List<Object> objects)
         {
-            Type i_3922Type = typeof(I_3922);
+            Type type = typeof(I_3922);
 
-            var result = objects
-                .Where(q => i_3922Type.IsAssignableFrom(q.GetType()))
+            return objects
+                .Where(q => type.IsAssignableFrom(q.GetType()))
                 .Select(q => q as I_3922).ToList();
-
-            return result;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -577,8 +569,8 @@ namespace LanviLor.Forms2020
             var fillData = this.FillFormsData(parsedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.EmployerCopy);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer_FrVwing.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             foreach (var page in fillData)
             {
@@ -616,8 +608,8 @@ namespace LanviLor.Forms2020
             var fillData = this.FillFormsData(parsedData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.EmployerCopy);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resource = assembly.GetManifestResourceStream(Print_3922B_2020_CopyB_Backer_FrVwing.RESOURCE_NAME);
-            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy ? true : false);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var pdfGenerator = new FireFormCode.Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.EmployerCopy);
 
             foreach (var page in fillData)
             {
@@ -639,12 +631,12 @@ namespace LanviLor.Forms2020
 
             if (sameRecipientPerPage)
             {
-                foreach (var page in data)
+                foreach (var form in data)
                 {
                     List<FieldData> filledPage = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var field in page)
+                        foreach (var field in form)
                         {
                             FieldData newField = field.Clone();
                             if (newField.Name.Contains("#"))
@@ -660,9 +652,9 @@ namespace LanviLor.Forms2020
             {
                 int i = 1;
                 List<FieldData> filledPage = new List<FieldData>();
-                foreach (var page in data)
+                foreach (var form in data)
                 {
-                    foreach (var field in page)
+                    foreach (var field in form)
                     {
                         FieldData newField = field.Clone();
                         if (newField.Name.Contains("#"))

@@ -36,8 +36,7 @@ namespace LanviLor.Forms2020
         /// </summary>
         public List<I_3922> ExtractOperableItems(List<object> objects) {
             var type = typeof(I_3922);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3922)q).ToList();
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3922)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -53,10 +52,10 @@ namespace LanviLor.Forms2020
             // variable/value arrays.
             List<List<FieldData>> data = new List<List<FieldData>>();
 
-            foreach (I_3922 _data in formObjects)
+            foreach (I_3922 item in formObjects)
             {
-                _3922 operable = _data as _3922;
-                data.Add(operable.ToFieldData());
+                _3922 record = item as _3922;
+                data.Add(record.ToFieldData());
             }
             // Recipient copies repeat each record in every slot of its own page. Other kinds fill
             // consecutive records into the slots.
@@ -68,9 +67,9 @@ namespace LanviLor.Forms2020
             // The draft and pre-printed paper flags are fixed when the generator is built, so they
             // apply to every page.
             var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrintedPaper);
-            foreach (var data_ in pdfData)
+            foreach (var page in pdfData)
             {
-                generator.ApplyDataToPage(data_);
+                generator.ApplyDataToPage(page);
             }
             // The generator writes to a file, so the PDF goes through a temp file. The bytes are
             // read into memory before the file is deleted.
@@ -97,10 +96,10 @@ namespace LanviLor.Forms2020
             // variable/value arrays.
             List<List<FieldData>> data = new List<List<FieldData>>();
 
-            foreach (I_3922 _data in formObjects)
+            foreach (I_3922 item in formObjects)
             {
-                _3922 operable = _data as _3922;
-                data.Add(operable.ToFieldData());
+                _3922 record = item as _3922;
+                data.Add(record.ToFieldData());
             }
             // Uses the same pagination rules as PrintToPDF, so printed output matches the PDF
             // output.
@@ -110,9 +109,9 @@ namespace LanviLor.Forms2020
             var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrintedPaper);
-            foreach (var data_ in pdfData)
+            foreach (var page in pdfData)
             {
-                generator.ApplyDataToPage(data_);
+                generator.ApplyDataToPage(page);
             }
           
             List<string> paths = generator.SaveToFiles();
@@ -129,11 +128,11 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> ret = new List<List<FieldData>>();
             if (sameRecipientPerPage)
             {
-                foreach (List<FieldData> _data in data)
+                foreach (List<FieldData> form in data)
                 {
                     List<FieldData> newData = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++) {
-                        foreach (FieldData fieldData in _data) {
+                        foreach (FieldData fieldData in form) {
                             // Cloning leaves the caller's FieldData unchanged when names get
                             // suffixes, and keeps copies in different slots independent.
                             FieldData fieldDataNew = fieldData.Clone();
@@ -149,8 +148,8 @@ namespace LanviLor.Forms2020
             else {
                 int iteration = 1;
                 List<FieldData> newData = new List<FieldData>();
-                foreach (List<FieldData> _data in data) {
-                    foreach (FieldData fieldData in _data) {
+                foreach (List<FieldData> form in data) {
+                    foreach (FieldData fieldData in form) {
                         FieldData fieldDataNew = fieldData.Clone();
                         if (fieldDataNew.Name.Contains("#")) {
                             fieldDataNew.Name += iteration;

@@ -34,8 +34,7 @@ namespace LanviLor.Forms2020
         /// </summary>
         public List<I_3922> ExtractOperableItems(List<object> objects) {
             var type = typeof(I_3922);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3922)q).ToList();
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3922)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -51,10 +50,10 @@ namespace LanviLor.Forms2020
             // variable/value arrays.
             List<List<FieldData>> data = new List<List<FieldData>>();
 
-            foreach (I_3922 _data in formObjects)
+            foreach (I_3922 item in formObjects)
             {
-                _3922 operable = _data as _3922;
-                data.Add(operable.ToFieldData());
+                _3922 record = item as _3922;
+                data.Add(record.ToFieldData());
             }
             // The recipient kind selects per-record pages. Other kinds pack records together.
             var pdfData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
@@ -64,9 +63,9 @@ namespace LanviLor.Forms2020
 
             // The draft and pre-printed flags apply to the whole generated document.
             var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrintedPaper);
-            foreach (var data_ in pdfData)
+            foreach (var page in pdfData)
             {
-                generator.ApplyDataToPage(data_);
+                generator.ApplyDataToPage(page);
             }
             // The generator writes to disk, so a temp file is loaded into memory and then removed.
             var fileName = Path.GetTempFileName();
@@ -92,10 +91,10 @@ namespace LanviLor.Forms2020
             // variable/value arrays.
             List<List<FieldData>> data = new List<List<FieldData>>();
 
-            foreach (I_3922 _data in formObjects)
+            foreach (I_3922 item in formObjects)
             {
-                _3922 operable = _data as _3922;
-                data.Add(operable.ToFieldData());
+                _3922 record = item as _3922;
+                data.Add(record.ToFieldData());
             }
             var pdfData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
@@ -103,9 +102,9 @@ namespace LanviLor.Forms2020
             var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrintedPaper);
-            foreach (var data_ in pdfData)
+            foreach (var page in pdfData)
             {
-                generator.ApplyDataToPage(data_);
+                generator.ApplyDataToPage(page);
             }
           
             List<string> paths = generator.SaveToFiles();
@@ -122,11 +121,11 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> ret = new List<List<FieldData>>();
             if (sameRecipientPerPage)
             {
-                foreach (List<FieldData> _data in data)
+                foreach (List<FieldData> form in data)
                 {
                     List<FieldData> newData = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++) {
-                        foreach (FieldData fieldData in _data) {
+                        foreach (FieldData fieldData in form) {
                             // Cloning keeps the caller's field objects unmodified.
                             FieldData fieldDataNew = fieldData.Clone();
                             if (fieldDataNew.Name.Contains("#")) {
@@ -141,8 +140,8 @@ namespace LanviLor.Forms2020
             else {
                 int iteration = 1;
                 List<FieldData> newData = new List<FieldData>();
-                foreach (List<FieldData> _data in data) {
-                    foreach (FieldData fieldData in _data) {
+                foreach (List<FieldData> form in data) {
+                    foreach (FieldData fieldData in form) {
                         FieldData fieldDataNew = fieldData.Clone();
                         if (fieldDataNew.Name.Contains("#")) {
                             fieldDataNew.Name += iteration;

@@ -34,8 +34,7 @@ namespace LanviLor.Forms2020
         /// </summary>
         public List<I_3922> ExtractOperableItems(List<object> objects) {
             var type = typeof(I_3922);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3922)q).ToList();
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_3922)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -51,10 +50,10 @@ namespace LanviLor.Forms2020
             // variable/value arrays.
             List<List<FieldData>> data = new List<List<FieldData>>();
 
-            foreach (I_3922 _data in formObjects)
+            foreach (I_3922 item in formObjects)
             {
-                _3922 operable = _data as _3922;
-                data.Add(operable.ToFieldData());
+                _3922 record = item as _3922;
+                data.Add(record.ToFieldData());
             }
             // Recipient copies fill all three slots of a page with the same record. Otherwise
             // records are packed three to a page.
@@ -66,9 +65,9 @@ namespace LanviLor.Forms2020
             // The draft and pre-printed paper settings hold for every page that this generator
             // produces.
             var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrintedPaper);
-            foreach (var data_ in pdfData)
+            foreach (var page in pdfData)
             {
-                generator.ApplyDataToPage(data_);
+                generator.ApplyDataToPage(page);
             }
             // Goes through a temp file because the generator saves to a path. The bytes are held
             // in memory before the file is deleted.
@@ -95,10 +94,10 @@ namespace LanviLor.Forms2020
             // variable/value arrays.
             List<List<FieldData>> data = new List<List<FieldData>>();
 
-            foreach (I_3922 _data in formObjects)
+            foreach (I_3922 item in formObjects)
             {
-                _3922 operable = _data as _3922;
-                data.Add(operable.ToFieldData());
+                _3922 record = item as _3922;
+                data.Add(record.ToFieldData());
             }
             var pdfData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
 
@@ -106,9 +105,9 @@ namespace LanviLor.Forms2020
             var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             var generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.PrePrintedPaper);
-            foreach (var data_ in pdfData)
+            foreach (var page in pdfData)
             {
-                generator.ApplyDataToPage(data_);
+                generator.ApplyDataToPage(page);
             }
           
             List<string> paths = generator.SaveToFiles();
@@ -125,11 +124,11 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> ret = new List<List<FieldData>>();
             if (sameRecipientPerPage)
             {
-                foreach (List<FieldData> _data in data)
+                foreach (List<FieldData> form in data)
                 {
                     List<FieldData> newData = new List<FieldData>();
                     for (int i = 1; i <= numberOfFormsPerPage; i++) {
-                        foreach (FieldData fieldData in _data) {
+                        foreach (FieldData fieldData in form) {
                             // Each slot gets a fresh clone, so the input data is never renamed.
                             FieldData fieldDataNew = fieldData.Clone();
                             if (fieldDataNew.Name.Contains("#")) {
@@ -144,8 +143,8 @@ namespace LanviLor.Forms2020
             else {
                 int iteration = 1;
                 List<FieldData> newData = new List<FieldData>();
-                foreach (List<FieldData> _data in data) {
-                    foreach (FieldData fieldData in _data) {
+                foreach (List<FieldData> form in data) {
+                    foreach (FieldData fieldData in form) {
                         FieldData fieldDataNew = fieldData.Clone();
                         if (fieldDataNew.Name.Contains("#")) {
                             fieldDataNew.Name += iteration;
