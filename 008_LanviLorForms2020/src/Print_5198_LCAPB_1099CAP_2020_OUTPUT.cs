@@ -32,8 +32,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_CAP> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_CAP);
-            var callerForms = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_CAP)q).ToList();
-            return callerForms;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_CAP)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -56,13 +55,13 @@ namespace LanviLor.Forms2020
             }
             // Corrected forms print one recipient per page, repeated in every slot; otherwise
             // consecutive forms fill the slots of a page.
-            var numbering = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Corrected) ;
+            var pages = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Corrected) ;
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
             // The draft flag and the all-pages choice go straight to the generator; each list in
-            // numbering fills one template page.
+            // pages fills one template page.
             var gen = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AllPages);
-            foreach (var item in numbering)
+            foreach (var item in pages)
             {
                 gen.ApplyDataToPage(item);
             }
@@ -93,11 +92,11 @@ namespace LanviLor.Forms2020
 
                 formsData.Add(form.ToFieldData());
             }
-            var numbering = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Corrected);
+            var pages = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Corrected);
             var assembly = Assembly.GetExecutingAssembly();
             var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
             var gen = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AllPages);
-            foreach (var item in numbering)
+            foreach (var item in pages)
             {
                 gen.ApplyDataToPage(item);
             }

@@ -35,9 +35,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_CAP> ExtractOperableItems(List<Object> objects)
         {
             Type type = typeof(I_1099_CAP);
-            List<I_1099_CAP> returnItems = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_CAP)q).ToList();
-
-            return returnItems;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_CAP)q).ToList();
         }
 
         #endregion
@@ -56,9 +54,9 @@ namespace LanviLor.Forms2020
             foreach (I_1099_CAP form in formsData)
             {
                 // The concrete _1099_CAP class is needed for ToFieldData.
-                FireFormData.Forms2020._1099_CAP data = form as FireFormData.Forms2020._1099_CAP;
+                FireFormData.Forms2020._1099_CAP record = form as FireFormData.Forms2020._1099_CAP;
 
-                formsFieldData.Add(data.ToFieldData());
+                formsFieldData.Add(record.ToFieldData());
             }
 
 
@@ -105,9 +103,9 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> formsFieldData = new List<List<FieldData>>();
             foreach (I_1099_CAP form in formsData)
             {
-                FireFormData.Forms2020._1099_CAP data = form as FireFormData.Forms2020._1099_CAP;
+                FireFormData.Forms2020._1099_CAP record = form as FireFormData.Forms2020._1099_CAP;
 
-                formsFieldData.Add(data.ToFieldData());
+                formsFieldData.Add(record.ToFieldData());
             }
 
             // Fills the data as individual forms
@@ -151,15 +149,15 @@ namespace LanviLor.Forms2020
                     {
                         foreach (var field in form)
                         {
-                            FieldData fieldT = field.Clone();
+                            FieldData fieldCopy = field.Clone();
 
                             // Names without "#" are not suffixed, so all copies share that field.
-                            if (fieldT.Name.Contains("#"))
+                            if (fieldCopy.Name.Contains("#"))
                             {
-                                fieldT.Name += i;
+                                fieldCopy.Name += i;
                             }
 
-                            thisFormCopies.Add(fieldT);
+                            thisFormCopies.Add(fieldCopy);
                         }
                     }
                     returnData.Add(thisFormCopies);
@@ -169,18 +167,18 @@ namespace LanviLor.Forms2020
             {
                 int formCounter = 1;
                 List<FieldData> allForms = new List<FieldData>();
-                foreach (List<FieldData> Form in data)
+                foreach (List<FieldData> form in data)
                 {
-                    foreach (var field in Form)
+                    foreach (var field in form)
                     {
-                        FieldData fieldT = field.Clone();
+                        FieldData fieldCopy = field.Clone();
 
-                        if (fieldT.Name.Contains("#"))
+                        if (fieldCopy.Name.Contains("#"))
                         {
-                            fieldT.Name += formCounter;
+                            fieldCopy.Name += formCounter;
                         }
 
-                        allForms.Add(fieldT);
+                        allForms.Add(fieldCopy);
                     }
 
                     // Ends the page at the limit. Resetting to 0, then incrementing, restarts the

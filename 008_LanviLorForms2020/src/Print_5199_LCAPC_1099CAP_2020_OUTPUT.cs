@@ -37,9 +37,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_CAP> ExtractOperableItems(List<Object> objects)
         {
             Type type = typeof(I_1099_CAP);
-            List<I_1099_CAP> returnItems = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_CAP)q).ToList();
-
-            return returnItems;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_CAP)q).ToList();
         }
 
         #endregion
@@ -58,9 +56,9 @@ namespace LanviLor.Forms2020
             foreach (I_1099_CAP form in formsData)
             {
                 // Only the concrete _1099_CAP class exposes ToFieldData here.
-                FireFormData.Forms2020._1099_CAP data = form as FireFormData.Forms2020._1099_CAP;
+                FireFormData.Forms2020._1099_CAP record = form as FireFormData.Forms2020._1099_CAP;
 
-                formsFieldData.Add(data.ToFieldData());
+                formsFieldData.Add(record.ToFieldData());
             }
 
 
@@ -108,9 +106,9 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> formsFieldData = new List<List<FieldData>>();
             foreach (I_1099_CAP form in formsData)
             {
-                FireFormData.Forms2020._1099_CAP data = form as FireFormData.Forms2020._1099_CAP;
+                FireFormData.Forms2020._1099_CAP record = form as FireFormData.Forms2020._1099_CAP;
 
-                formsFieldData.Add(data.ToFieldData());
+                formsFieldData.Add(record.ToFieldData());
             }
 
             // Fills the data as individual forms
@@ -154,16 +152,16 @@ namespace LanviLor.Forms2020
                     {
                         foreach (var field in form)
                         {
-                            FieldData fieldT = field.Clone();
+                            FieldData fieldCopy = field.Clone();
 
                             // Fields without "#" are shared by all slots, so copies repeat the
                             // same value.
-                            if (fieldT.Name.Contains("#"))
+                            if (fieldCopy.Name.Contains("#"))
                             {
-                                fieldT.Name += i;
+                                fieldCopy.Name += i;
                             }
 
-                            thisFormCopies.Add(fieldT);
+                            thisFormCopies.Add(fieldCopy);
                         }
                     }
                     returnData.Add(thisFormCopies);
@@ -173,18 +171,18 @@ namespace LanviLor.Forms2020
             {
                 int formCounter = 1;
                 List<FieldData> allForms = new List<FieldData>();
-                foreach (List<FieldData> Form in data)
+                foreach (List<FieldData> form in data)
                 {
-                    foreach (var field in Form)
+                    foreach (var field in form)
                     {
-                        FieldData fieldT = field.Clone();
+                        FieldData fieldCopy = field.Clone();
 
-                        if (fieldT.Name.Contains("#"))
+                        if (fieldCopy.Name.Contains("#"))
                         {
-                            fieldT.Name += formCounter;
+                            fieldCopy.Name += formCounter;
                         }
 
-                        allForms.Add(fieldT);
+                        allForms.Add(fieldCopy);
                     }
 
                     // Closes the page at the third form. formCounter goes to 0 and then to 1 by
