@@ -32,8 +32,7 @@ namespace LanviLor.Forms2020
             var dataType = typeof(I_5498_ESA);
             // Keeps only items assignable to I_5498_ESA and drops everything else silently. Order
             // is preserved, so recipients appear on pages in input order.
-            var items = objects.Where(q => dataType.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA)q).ToList();
-            return items;
+            return objects.Where(q => dataType.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)

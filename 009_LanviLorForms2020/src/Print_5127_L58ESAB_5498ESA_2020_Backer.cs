@@ -30,8 +30,7 @@ namespace LanviLor.Forms2020
         {
             var dataType = typeof(I_5498_ESA);
             // Keeps only I_5498_ESA items, in input order.
-            var items = objects.Where(q => dataType.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA)q).ToList();
-            return items;
+            return objects.Where(q => dataType.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)

@@ -35,9 +35,7 @@ namespace LanviLor.Forms2020
         public List<I_5498_ESA> ExtractOperableItems(List<object> objects)
         {
             var t = typeof(I_5498_ESA);
-            var res = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
-        
-            return res;
+            return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
 
         }
 
@@ -50,8 +48,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             // OriginalOrder repeats each form on its own page. Any other kind packs forms in
@@ -85,8 +83,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             var pagefills = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OriginalOrder);
@@ -120,54 +118,54 @@ namespace LanviLor.Forms2020
             var res = new List<List<FieldData>>();
             if (sameRecipientPerPage)
             { 
-                foreach (var p in data)
+                foreach (var form in data)
                 {
-                    var newp = new List<FieldData>();
+                    var newPage = new List<FieldData>();
                     // Runs numberOfFormsPerPage times, from 1 through N inclusive, so each copy of
                     // the same form gets its own "#" suffix.
                     for (int formsOnPage = 1; !(formsOnPage > numberOfFormsPerPage); formsOnPage++)
                     {
-                        foreach (var fieldset in p)
+                        foreach (var field in form)
                         {
                             // Fields are cloned so that renaming a copy never changes the caller's
                             // FieldData.
-                            var newfield = fieldset.Clone();
+                            var newfield = field.Clone();
                             if (newfield.Name.Contains("#"))
                                 newfield.Name = newfield.Name + formsOnPage;
-                            newp.Add(newfield);
+                            newPage.Add(newfield);
                         }
                     }
-                    res.Add(newp);
+                    res.Add(newPage);
                 }
             }
             else
             {
                 int formsOnPage = 1;
-                List<FieldData> newp = new List<FieldData>();
-                foreach (var p in data)
+                List<FieldData> newPage = new List<FieldData>();
+                foreach (var form in data)
                 {
-                    foreach (var fieldset in p)
+                    foreach (var field in form)
                     {
-                        var newfield = fieldset.Clone();
+                        var newfield = field.Clone();
                         if (newfield.Name.Contains("#"))
                             newfield.Name = newfield.Name + formsOnPage;
-                        newp.Add(newfield);
+                        newPage.Add(newfield);
                     }
 
                     // The page is closed once it holds N forms. The counter resets to 0 and the
                     // increment below brings it back to 1.
                     if (formsOnPage >= numberOfFormsPerPage)
                     {
-                        res.Add(newp);
+                        res.Add(newPage);
                         formsOnPage = 0;
-                        newp = new List<FieldData>();
+                        newPage = new List<FieldData>();
                     }
                     formsOnPage++;
                 }
                 // Adds a last page that is only partly filled. It is skipped when the form count
                 // is an exact multiple of N, which avoids an empty trailing page.
-                if (newp.Count > 0)
-                    res.Add(newp);
+                if (newPage.Count > 0)
+                    res.Add(newPage);
             }
             return res;
         }

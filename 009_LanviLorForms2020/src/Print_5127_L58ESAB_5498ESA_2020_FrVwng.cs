@@ -33,9 +33,7 @@ namespace LanviLor.Forms2020
         public List<I_5498_ESA> ExtractOperableItems(List<object> objects)
         {
             var t = typeof(I_5498_ESA);
-            var res = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
-        
-            return res;
+            return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
 
         }
 
@@ -47,8 +45,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             // OriginalOrder duplicates each form across the page's slots. Otherwise forms fill
@@ -81,8 +79,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             var pagefills = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OriginalOrder);
@@ -116,54 +114,54 @@ namespace LanviLor.Forms2020
             var res = new List<List<FieldData>>();
             if (sameRecipientPerPage)
             { 
-                foreach (var p in data)
+                foreach (var form in data)
                 {
-                    var newp = new List<FieldData>();
+                    var newPage = new List<FieldData>();
                     // Fills slots 1 through N inclusive with the same form, and each pass gets its
                     // own "#" suffix.
                     for (int formsOnPage = 1; !(formsOnPage > numberOfFormsPerPage); formsOnPage++)
                     {
-                        foreach (var fieldset in p)
+                        foreach (var field in form)
                         {
                             // Each copy is a clone, so suffixed names never leak into the source
                             // list.
-                            var newfield = fieldset.Clone();
+                            var newfield = field.Clone();
                             if (newfield.Name.Contains("#"))
                                 newfield.Name = newfield.Name + formsOnPage;
-                            newp.Add(newfield);
+                            newPage.Add(newfield);
                         }
                     }
-                    res.Add(newp);
+                    res.Add(newPage);
                 }
             }
             else
             {
                 int formsOnPage = 1;
-                List<FieldData> newp = new List<FieldData>();
-                foreach (var p in data)
+                List<FieldData> newPage = new List<FieldData>();
+                foreach (var form in data)
                 {
-                    foreach (var fieldset in p)
+                    foreach (var field in form)
                     {
-                        var newfield = fieldset.Clone();
+                        var newfield = field.Clone();
                         if (newfield.Name.Contains("#"))
                             newfield.Name = newfield.Name + formsOnPage;
-                        newp.Add(newfield);
+                        newPage.Add(newfield);
                     }
 
                     // A full page is flushed. Resetting to 0 lets the increment below start the
                     // next page at slot 1.
                     if (formsOnPage >= numberOfFormsPerPage)
                     {
-                        res.Add(newp);
+                        res.Add(newPage);
                         formsOnPage = 0;
-                        newp = new List<FieldData>();
+                        newPage = new List<FieldData>();
                     }
                     formsOnPage++;
                 }
                 // Emits the remainder page only when it holds forms. For example, 4 forms at 3 per
                 // page give pages of 3 and 1.
-                if (newp.Count > 0)
-                    res.Add(newp);
+                if (newPage.Count > 0)
+                    res.Add(newPage);
             }
             return res;
         }

@@ -33,9 +33,7 @@ namespace LanviLor.Forms2020
         public List<I_5498_ESA> ExtractOperableItems(List<object> objects)
         {
             var t = typeof(I_5498_ESA);
-            var res = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
-        
-            return res;
+            return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
 
         }
 
@@ -47,8 +45,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             // Either mode yields one page per form here, because the page size is zero.
@@ -80,8 +78,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             var pagefills = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OriginalOrder);
@@ -114,51 +112,51 @@ namespace LanviLor.Forms2020
             var res = new List<List<FieldData>>();
             if (sameRecipientPerPage)
             { 
-                foreach (var p in data)
+                foreach (var form in data)
                 {
-                    var newp = new List<FieldData>();
+                    var newPage = new List<FieldData>();
                     // With numberOfFormsPerPage at 0, the condition fails at once, so no fields
                     // are added.
                     for (int formsOnPage = 1; !(formsOnPage > numberOfFormsPerPage); formsOnPage++)
                     {
-                        foreach (var fieldset in p)
+                        foreach (var field in form)
                         {
-                            var newfield = fieldset.Clone();
+                            var newfield = field.Clone();
                             if (newfield.Name.Contains("#"))
                                 newfield.Name = newfield.Name + formsOnPage;
-                            newp.Add(newfield);
+                            newPage.Add(newfield);
                         }
                     }
-                    res.Add(newp);
+                    res.Add(newPage);
                 }
             }
             else
             {
                 int formsOnPage = 1;
-                List<FieldData> newp = new List<FieldData>();
-                foreach (var p in data)
+                List<FieldData> newPage = new List<FieldData>();
+                foreach (var form in data)
                 {
-                    foreach (var fieldset in p)
+                    foreach (var field in form)
                     {
-                        var newfield = fieldset.Clone();
+                        var newfield = field.Clone();
                         if (newfield.Name.Contains("#"))
                             newfield.Name = newfield.Name + formsOnPage;
-                        newp.Add(newfield);
+                        newPage.Add(newfield);
                     }
 
                     // At 0 per page, this is true after every form. The "#" fields therefore keep
                     // suffix 1, and each form gets its own page.
                     if (formsOnPage >= numberOfFormsPerPage)
                     {
-                        res.Add(newp);
+                        res.Add(newPage);
                         formsOnPage = 0;
-                        newp = new List<FieldData>();
+                        newPage = new List<FieldData>();
                     }
                     formsOnPage++;
                 }
                 // Only a page that actually holds fields is added at the end.
-                if (newp.Count > 0)
-                    res.Add(newp);
+                if (newPage.Count > 0)
+                    res.Add(newPage);
             }
             return res;
         }

@@ -31,9 +31,7 @@ namespace LanviLor.Forms2020
         public List<I_5498_ESA> ExtractOperableItems(List<object> objects)
         {
             var t = typeof(I_5498_ESA);
-            var res = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
-        
-            return res;
+            return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_5498_ESA) q).ToList();
 
         }
 
@@ -45,8 +43,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             // OriginalOrder puts one form in all three slots, so 7 forms give 7 pages. Otherwise
@@ -79,8 +77,8 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in items)
             {
-                var f = form as _5498_ESA;
-                data.Add(f.ToFieldData());
+                var record = form as _5498_ESA;
+                data.Add(record.ToFieldData());
             }
 
             var pagefills = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OriginalOrder);
@@ -114,56 +112,56 @@ namespace LanviLor.Forms2020
             var res = new List<List<FieldData>>();
             if (sameRecipientPerPage)
             { 
-                foreach (var p in data)
+                foreach (var form in data)
                 {
-                    var newp = new List<FieldData>();
+                    var newPage = new List<FieldData>();
                     // Loops over slots 1 through 3, with the upper bound inclusive. Each slot gets
                     // a full copy of the same form's fields.
                     for (int formsOnPage = 1; !(formsOnPage > numberOfFormsPerPage); formsOnPage++)
                     {
-                        foreach (var fieldset in p)
+                        foreach (var field in form)
                         {
                             // Clones keep the original FieldData names unchanged when the suffix
                             // is added.
-                            var newfield = fieldset.Clone();
+                            var newfield = field.Clone();
                             if (newfield.Name.Contains("#"))
                                 newfield.Name = newfield.Name + formsOnPage;
-                            newp.Add(newfield);
+                            newPage.Add(newfield);
                         }
                     }
-                    res.Add(newp);
+                    res.Add(newPage);
                 }
             }
             else
             {
                 int formsOnPage = 1;
-                List<FieldData> newp = new List<FieldData>();
-                foreach (var p in data)
+                List<FieldData> newPage = new List<FieldData>();
+                foreach (var form in data)
                 {
-                    foreach (var fieldset in p)
+                    foreach (var field in form)
                     {
-                        var newfield = fieldset.Clone();
+                        var newfield = field.Clone();
                         // The suffix is the slot number. For example, the second form on a page
                         // turns "Box#" into "Box#2".
                         if (newfield.Name.Contains("#"))
                             newfield.Name = newfield.Name + formsOnPage;
-                        newp.Add(newfield);
+                        newPage.Add(newfield);
                     }
 
                     // After the third form, the page is stored. The counter goes to 0 and then to
                     // 1 through the increment below.
                     if (formsOnPage >= numberOfFormsPerPage)
                     {
-                        res.Add(newp);
+                        res.Add(newPage);
                         formsOnPage = 0;
-                        newp = new List<FieldData>();
+                        newPage = new List<FieldData>();
                     }
                     formsOnPage++;
                 }
                 // A last page with 1 or 2 forms is kept, and no empty page is added when the count
                 // divides evenly.
-                if (newp.Count > 0)
-                    res.Add(newp);
+                if (newPage.Count > 0)
+                    res.Add(newPage);
             }
             return res;
         }
