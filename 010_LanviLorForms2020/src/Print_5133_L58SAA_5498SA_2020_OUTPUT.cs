@@ -38,11 +38,9 @@ namespace LanviLor.Forms2020
         {
 			//Extract all operable forms
 			var t = typeof(I_5498_SA);
-			var response = objects.Where(q => t.IsAssignableFrom(q.GetType()))
+			return objects.Where(q => t.IsAssignableFrom(q.GetType()))
 				.Select(q => (I_5498_SA)q)
 				.ToList();
-
-			return response;
 		}
 
 		/// <summary>
@@ -77,16 +75,16 @@ namespace LanviLor.Forms2020
 			var pdf = a.GetManifestResourceStream(RESOURCE_NAME);
 
 			//Create print
-			var print = new Generate(pdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Copy);
+			var generate = new Generate(pdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Copy);
 			
 			//Print the data
 			foreach (var pageData in data)
-				print.ApplyDataToPage(pageData);
+				generate.ApplyDataToPage(pageData);
 
 			// The document is saved through a temp file. The bytes are copied into memory so the
 			// file can be deleted before returning.
 			var outputFileName = Path.GetTempFileName();
-			print.Save(outputFileName);
+			generate.Save(outputFileName);
 			var response = new MemoryStream(File.ReadAllBytes(outputFileName));
 			// The caller reads from the start, so the position is reset after loading.
 			response.Position = 0;
@@ -121,20 +119,20 @@ namespace LanviLor.Forms2020
 			var pdf = a.GetManifestResourceStream(RESOURCE_NAME);
 
 			//Create print
-			var print = new Generate(pdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Copy);
+			var generate = new Generate(pdf, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Copy);
 			
 			//Apply data to print
 			foreach (var pageData in data)
-				print.ApplyDataToPage(pageData);
+				generate.ApplyDataToPage(pageData);
 
 			//Create files that will be printed using the PDFRenderService
-			var inputTempFiles = print.SaveToFiles();
+			var inputTempFiles = generate.SaveToFiles();
 
 			//Create a print using the PDFRenderService
-			var p = new Render(inputTempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			var render = new Render(inputTempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 			// Printing goes out through the render service using the pre-printed offsets. Nothing
 			// is returned.
-			p.PrintPdf();
+			render.PrintPdf();
         }
 
 		/// <summary>

@@ -42,10 +42,9 @@ namespace LanviLor.Forms2020
         public List<I_5498_SA> ExtractOperableItems(List<object> objects)
         {
             Type T = typeof(I_5498_SA);
-            List<I_5498_SA> operable = objects.Where(q => 
+            return objects.Where(q => 
                 T.IsAssignableFrom(q.GetType())
             ).Select(q => (I_5498_SA)q).ToList();
-            return operable;
         }
 
         /// <summary>
@@ -161,7 +160,7 @@ namespace LanviLor.Forms2020
             {
                 // The counter is the slot number on the current page. It runs from 1 to
                 // numberOfFormsPerPage.
-                int pageNumCounter = 1;
+                int slot = 1;
                 List<FieldData> newPageData = new List<FieldData>();
                 foreach (List<FieldData> recipientData in data)
                 {
@@ -169,18 +168,18 @@ namespace LanviLor.Forms2020
                     {
                         FieldData newfd = fd.Clone();
                         if (newfd.Name.Contains("#"))
-                            newfd.Name += pageNumCounter;
+                            newfd.Name += slot;
                         newPageData.Add(newfd);
                     }
-                    if (pageNumCounter >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(newPageData);
                         // Resets to 0 because the increment below moves it back to slot 1 for the
                         // next recipient.
-                        pageNumCounter = 0;
+                        slot = 0;
                         newPageData = new List<FieldData>();
                     }
-                    pageNumCounter++;
+                    slot++;
                 }
                 // Keeps a partly filled last page, such as a single recipient on a three-slot
                 // page.

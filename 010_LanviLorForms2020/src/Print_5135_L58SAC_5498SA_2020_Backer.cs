@@ -42,10 +42,9 @@ namespace LanviLor.Forms2020
         public List<I_5498_SA> ExtractOperableItems(List<object> objects)
         {
             Type T = typeof(I_5498_SA);
-            List<I_5498_SA> operable = objects.Where(q => 
+            return objects.Where(q => 
                 T.IsAssignableFrom(q.GetType())
             ).Select(q => (I_5498_SA)q).ToList();
-            return operable;
         }
 
         /// <summary>
@@ -153,7 +152,7 @@ namespace LanviLor.Forms2020
             }
             else
             {
-                int pageNumCounter = 1;
+                int slot = 1;
                 List<FieldData> newPageData = new List<FieldData>();
                 foreach (List<FieldData> recipientData in data)
                 {
@@ -161,20 +160,20 @@ namespace LanviLor.Forms2020
                     {
                         FieldData newfd = fd.Clone();
                         if (newfd.Name.Contains("#"))
-                            newfd.Name += pageNumCounter;
+                            newfd.Name += slot;
                         newPageData.Add(newfd);
                     }
                     // Because 1 >= 0, every recipient closes its page at once, so 3 recipients
                     // give 3 pages.
-                    if (pageNumCounter >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(newPageData);
                         // Set to 0 so that the increment below puts the next recipient back in
                         // slot 1.
-                        pageNumCounter = 0;
+                        slot = 0;
                         newPageData = new List<FieldData>();
                     }
-                    pageNumCounter++;
+                    slot++;
                 }
                 // Adds a final page that is still open after the loop.
                 if (newPageData.Count > 0)

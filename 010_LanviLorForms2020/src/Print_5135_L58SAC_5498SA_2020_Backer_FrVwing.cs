@@ -42,10 +42,9 @@ namespace LanviLor.Forms2020
         public List<I_5498_SA> ExtractOperableItems(List<object> objects)
         {
             Type T = typeof(I_5498_SA);
-            List<I_5498_SA> operable = objects.Where(q => 
+            return objects.Where(q => 
                 T.IsAssignableFrom(q.GetType())
             ).Select(q => (I_5498_SA)q).ToList();
-            return operable;
         }
 
         /// <summary>
@@ -150,7 +149,7 @@ namespace LanviLor.Forms2020
             }
             else
             {
-                int pageNumCounter = 1;
+                int slot = 1;
                 List<FieldData> newPageData = new List<FieldData>();
                 foreach (List<FieldData> recipientData in data)
                 {
@@ -158,18 +157,18 @@ namespace LanviLor.Forms2020
                     {
                         FieldData newfd = fd.Clone();
                         if (newfd.Name.Contains("#"))
-                            newfd.Name += pageNumCounter;
+                            newfd.Name += slot;
                         newPageData.Add(newfd);
                     }
-                    if (pageNumCounter >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(newPageData);
                         // Set to 0 because the following increment restores slot 1 for the next
                         // page.
-                        pageNumCounter = 0;
+                        slot = 0;
                         newPageData = new List<FieldData>();
                     }
-                    pageNumCounter++;
+                    slot++;
                 }
                 // Adds any page still open after the loop ends.
                 if (newPageData.Count > 0)
