@@ -13,7 +13,7 @@ namespace LanviLor.Forms2020
     /// Class metadata used to match this print to tax year 2020, form type 5498 and the named PDF
     /// template.
     /// </summary>
-    [FireFormInterfaces.FormYear((short)2020)]
+    [FireFormInterfaces.FormYear(2020)]
     [FireFormInterfaces.FormType("5498")]
     [FireFormInterfaces.Print("5171_L58B-5498-2020-FrVwng.pdf")]
     public class Print_5171_L58B_5498_2020_FrVwng : IPrint
@@ -32,9 +32,7 @@ namespace LanviLor.Forms2020
             var interfaceType = typeof(I_5498);
             
             //filter the list of forms, returning those that have form interface compatible with this print
-            var listToFill = objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_5498)q ).ToList();
-
-            return listToFill;
+            return objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_5498)q ).ToList();
         }
 
 
@@ -136,14 +134,14 @@ namespace LanviLor.Forms2020
                     List<FieldData> currentOutput = new List<FieldData>();
                     // With FORMS_PER_PAGE = 1, each form fills one page and its "#" fields all end
                     // in 1.
-                    for (int currentPage = 1; currentPage <= numberOfFormsPerPage; currentPage++)
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
                         foreach (FieldData fieldData in item)
                         {
                             FieldData newFieldData = fieldData.Clone();
                             if (newFieldData.Name.Contains("#"))
                             {
-                                newFieldData.Name = "" + newFieldData.Name + currentPage;
+                                newFieldData.Name = newFieldData.Name + slot;
                             }
 
                             currentOutput.Add(newFieldData);
@@ -155,7 +153,7 @@ namespace LanviLor.Forms2020
             }
             else
             {
-                int currentPage = 1;
+                int slot = 1;
                 var currentOutput = new List<FieldData>();
                 foreach (var item in data)
                 {
@@ -164,7 +162,7 @@ namespace LanviLor.Forms2020
                         FieldData newFieldData = fieldData.Clone();
                         if (newFieldData.Name.Contains("#"))
                         {
-                            newFieldData.Name = newFieldData.Name + currentPage;
+                            newFieldData.Name = newFieldData.Name + slot;
                         }
 
                         currentOutput.Add(newFieldData);
@@ -172,14 +170,14 @@ namespace LanviLor.Forms2020
 
                     // Closes a page once it holds numberOfFormsPerPage forms. Resetting to 0 and
                     // then incrementing restarts numbering at slot 1.
-                    if (currentPage >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(currentOutput);
-                        currentPage = 0;
+                        slot = 0;
                         currentOutput = new List<FieldData>();
                     }
 
-                    currentPage++;
+                    slot++;
                 }
 
                 // Adds a last page that is only partly filled, for example when 3 forms go onto

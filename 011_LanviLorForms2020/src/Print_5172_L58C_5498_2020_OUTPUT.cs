@@ -13,7 +13,7 @@ namespace LanviLor.Forms2020
     /// Class metadata used to match this print to tax year 2020, form type 5498 and the named PDF
     /// template.
     /// </summary>
-    [FireFormInterfaces.FormYear((short)2020)]
+    [FireFormInterfaces.FormYear(2020)]
     [FireFormInterfaces.FormType("5498")]
     [FireFormInterfaces.Print("5172_L58C-5498-2020-OUTPUT.pdf")]
     public class Print_5172_L58C_5498_2020_OUTPUT : IPrint
@@ -32,9 +32,7 @@ namespace LanviLor.Forms2020
             var interfaceType = typeof(I_5498);
             
             //filter the list of forms, returning those that have form interface compatible with this print
-            var listToFill = objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_5498)q ).ToList();
-
-            return listToFill;
+            return objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_5498)q ).ToList();
         }
 
 
