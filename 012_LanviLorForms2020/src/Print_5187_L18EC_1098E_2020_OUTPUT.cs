@@ -31,12 +31,10 @@ namespace LanviLor.Forms2020
         public List<I_1098_E> ExtractOperableItems(List<object> objects )
         {
             var type = typeof(I_1098_E);
-            List<I_1098_E> tempList = objects
+            return objects
               .Where(q => type.IsAssignableFrom(q.GetType()))
               .Select(q => (I_1098_E)q)
               .ToList();
-
-            return tempList;
         }
 
 
@@ -56,20 +54,20 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in toPrint)
             {
-                var _1098_E = form as FireFormData.Forms2020._1098_E;
-                data.Add(_1098_E.ToFieldData());
+                var record = form as FireFormData.Forms2020._1098_E;
+                data.Add(record.ToFieldData());
             }
 
             // Copies forms on same page
-            var allFormsData = FillFormsData(data, Print_5187_L18EC_1098E_2020_OUTPUT.FORMS_PER_PAGE, (parameters.FormKind == PrintParameters.FormKindEnum.Normal));
+            var allFormsData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Normal);
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             // The template is looked up as an embedded resource by this exact name.
             var templateStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             var ppGenerate = new Generate(templateStream, parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.Glare));
-            foreach (var form in allFormsData)
+            foreach (var page in allFormsData)
             {
-                ppGenerate.ApplyDataToPage(form);
+                ppGenerate.ApplyDataToPage(page);
             }
 
             // The generator needs a file path. The bytes are copied to memory and the temp file is
@@ -99,19 +97,19 @@ namespace LanviLor.Forms2020
             var data = new List<List<FieldData>>();
             foreach (var form in toPrint)
             {
-                var _1098_E = form as FireFormData.Forms2020._1098_E;
-                data.Add(_1098_E.ToFieldData());
+                var record = form as FireFormData.Forms2020._1098_E;
+                data.Add(record.ToFieldData());
             }
 
             // Copies forms on same page
-            var allFormsData = FillFormsData(data, Print_5187_L18EC_1098E_2020_OUTPUT.FORMS_PER_PAGE, (parameters.FormKind == PrintParameters.FormKindEnum.Normal));
+            var allFormsData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Normal);
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
             var templateStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             var ppGenerate = new Generate(templateStream, parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.Glare));
-            foreach (var form in allFormsData)
+            foreach (var page in allFormsData)
             {
-                ppGenerate.ApplyDataToPage(form);
+                ppGenerate.ApplyDataToPage(page);
             }
 
             // Sends the generated files to the printer with the preprinted offsets applied.
