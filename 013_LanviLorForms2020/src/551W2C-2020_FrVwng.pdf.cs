@@ -21,8 +21,7 @@ namespace LanviLor.Forms2020
             Type t = typeof(FireFormInterfaces.Forms2020.IW_2C);
             // Keeps only the objects that implement IW_2C, in input order, and silently drops the
             // rest.
-            var w2cs = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2020.IW_2C)q).ToList();
-			return w2cs;
+            return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2020.IW_2C)q).ToList();
         }
 
         public System.IO.Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -36,17 +35,17 @@ namespace LanviLor.Forms2020
             {
                 // The "as" cast gives null for any IW_2C that is not a W_2C, and ToFieldData would
                 // then throw.
-                var data = item as FireFormData.Forms2020.W_2C;
-                FilledForms.Add(data.ToFieldData());
+                var record = item as FireFormData.Forms2020.W_2C;
+                FilledForms.Add(record.ToFieldData());
             }
 
             // The Florida Department of Revenue copy kind repeats one recipient across the page.
             // Every other kind packs consecutive records onto each page.
-            var FF = FillFormsData(FilledForms, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy_1_Recipient_FL_Department_Of_Revenue);
+            var pages = FillFormsData(FilledForms, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy_1_Recipient_FL_Department_Of_Revenue);
             var assembly = Assembly.GetExecutingAssembly();            
             var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
             FireFormCode.Generate generator = new FireFormCode.Generate(resourceStream, parameters.IsDraft,parameters.PrintType == PrintParameters.PrintTypeEnum.Laser);
-            foreach (var item in FF)
+            foreach (var item in pages)
             {
                 generator.ApplyDataToPage(item);
             }
@@ -72,16 +71,16 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> FilledForms = new List<List<FieldData>>();
             foreach (var item in w2cs)
             {
-                var data = item as FireFormData.Forms2020.W_2C;
-                FilledForms.Add(data.ToFieldData());
+                var record = item as FireFormData.Forms2020.W_2C;
+                FilledForms.Add(record.ToFieldData());
             }
 
-            var FF = FillFormsData(FilledForms,FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy_1_Recipient_FL_Department_Of_Revenue);
+            var pages = FillFormsData(FilledForms,FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy_1_Recipient_FL_Department_Of_Revenue);
             var assembly = Assembly.GetExecutingAssembly();
 
             var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
             FireFormCode.Generate generator = new FireFormCode.Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Laser);
-            foreach (var item in FF)
+            foreach (var item in pages)
             {
                 generator.ApplyDataToPage(item);
             }
@@ -90,8 +89,8 @@ namespace LanviLor.Forms2020
 
             // The pre-printed offsets shift the rendered output to line up with stock that already
             // carries the form artwork.
-            FireFormCode.Render Conductor = new FireFormCode.Render(tempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            Conductor.PrintPdf();
+            FireFormCode.Render render = new FireFormCode.Render(tempFiles, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>

@@ -33,10 +33,7 @@ namespace LanviLor.Forms2020
         public List<IW_2C> ExtractOperableItems(List<object> objects)
         {
             Type t = typeof(IW_2C);
-            List<IW_2C> operables =
-                objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (IW_2C)q).ToList();
-
-            return operables;
+            return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (IW_2C)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)

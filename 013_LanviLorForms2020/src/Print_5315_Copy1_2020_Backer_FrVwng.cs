@@ -32,9 +32,8 @@ namespace LanviLor.Forms2020
         public List<IW_2C> ExtractOperableItems(List<object> objects)
         {
             var itemType = typeof(IW_2C);
-            var selection = objects.Where(q => itemType.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => itemType.IsAssignableFrom(q.GetType()))
                 .Select(q => (IW_2C)q).ToList();
-            return selection;
         }
 
         /// <summary>
@@ -52,8 +51,8 @@ namespace LanviLor.Forms2020
             foreach (var formToPrint in itemsToPrint)
             {
                 // Each item is converted to a flat field list before pages are laid out.
-                var practice = formToPrint as FireFormData.Forms2020.W_2C;
-                var fieldData = practice.ToFieldData();
+                var record = formToPrint as FireFormData.Forms2020.W_2C;
+                var fieldData = record.ToFieldData();
                 tempFormsToPrint.Add(fieldData);
             }
 
@@ -62,20 +61,20 @@ namespace LanviLor.Forms2020
 
             // Get embedded pdf resource
             var _assembly = Assembly.GetExecutingAssembly();
-            Stream _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Stream templateStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
             // The last argument is true only for blank output; the draft flag comes straight from
             // the parameters.
-            var f = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Blank);
+            var generate = new Generate(templateStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Blank);
 
             foreach (var formToPrint in formsToPrint)
             {
-                f.ApplyDataToPage(formToPrint);
+                generate.ApplyDataToPage(formToPrint);
             }
 
             // The document is saved to a temp file, copied into memory and deleted, so the caller
             // gets a self-contained stream positioned at 0.
             var tmpName = Path.GetTempFileName();
-            f.Save(tmpName);
+            generate.Save(tmpName);
 
             var byteStream = new MemoryStream(File.ReadAllBytes(tmpName));
             byteStream.Position = 0;
@@ -98,8 +97,8 @@ namespace LanviLor.Forms2020
             var tempFormsToPrint = new List<List<FieldData>>();
             foreach (var formToPrint in itemsToPrint)
             {
-                var practice = formToPrint as FireFormData.Forms2020.W_2C;
-                var fieldData = practice.ToFieldData();
+                var record = formToPrint as FireFormData.Forms2020.W_2C;
+                var fieldData = record.ToFieldData();
                 tempFormsToPrint.Add(fieldData);
             }
 
@@ -108,14 +107,14 @@ namespace LanviLor.Forms2020
 
             // Get embedded pdf resource
             var _assembly = Assembly.GetExecutingAssembly();
-            Stream _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var f = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Blank);
+            Stream templateStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(templateStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Blank);
 
             foreach (var formToPrint in formsToPrint)
             {
-                f.ApplyDataToPage(formToPrint);
+                generate.ApplyDataToPage(formToPrint);
             }
-            var filenames = f.SaveToFiles();
+            var filenames = generate.SaveToFiles();
             var r = new Render(filenames, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             r.PrintPdf();
         }
