@@ -43,9 +43,7 @@ namespace LanviLor.Forms2020
         {
             var T = typeof(I_1099_G);
             // Uses the runtime type of each object, so a null element in the list throws here.
-            var copies = objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
-
-            return copies;
+            return objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
 
         }
 
@@ -64,8 +62,8 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             // FormKind decides the layout: Original repeats one recipient per page, and any other
             // kind packs several recipients onto a page.
@@ -74,16 +72,16 @@ namespace LanviLor.Forms2020
             Stream resource_stream= a.GetManifestResourceStream(RESOURCE_NAME);
             // Draft mode and the Acrobat Reader print type are passed through to the generator.
             // Pages are then applied in FillFormsData order.
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
             // The generator writes to a path, so the PDF goes through a temp file. The bytes are
             // copied into memory first, so the file can be deleted before returning. The caller
             // owns the returned stream.
             var outfilename = System.IO.Path.GetTempFileName();
-            genertator.Save(outfilename);
+            generator.Save(outfilename);
             var ret = new MemoryStream(System.IO.File.ReadAllBytes(outfilename));
             // The position is rewound so the caller reads from the first byte.
             ret.Position = 0;
@@ -108,26 +106,22 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             var fieldData = FillFormsData(filledData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
             var a = Assembly.GetExecutingAssembly();
             Stream resource_stream = a.GetManifestResourceStream(RESOURCE_NAME);
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
-            var files = genertator.SaveToFiles();
+            var files = generator.SaveToFiles();
             // The offsets shift the output to line up with pre-printed paper. They apply only in
             // this printer path, not in PrintToPDF.
             var render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             render.PrintPdf();
-
-   
-            return ;
-
         }
 
 
@@ -244,9 +238,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_G> ExtractOperableItems(List<object> objects)
         {
             var T = typeof(I_1099_G);
-            var copies = objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
-
-            return copies;
+            return objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
 
         }
 
@@ -263,19 +255,19 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             var fieldData = FillFormsData(filledData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
             var a = Assembly.GetExecutingAssembly();
             Stream resource_stream= a.GetManifestResourceStream(RESOURCE_NAME);
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
             var outfilename = System.IO.Path.GetTempFileName();
-            genertator.Save(outfilename);
+            generator.Save(outfilename);
             var ret = new MemoryStream(System.IO.File.ReadAllBytes(outfilename));
             ret.Position = 0;
             System.IO.File.Delete(outfilename);
@@ -295,24 +287,20 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             var fieldData = FillFormsData(filledData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
             var a = Assembly.GetExecutingAssembly();
             Stream resource_stream = a.GetManifestResourceStream(RESOURCE_NAME);
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
-            var files = genertator.SaveToFiles();
+            var files = generator.SaveToFiles();
             var render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             render.PrintPdf();
-
-   
-            return ;
-
         }
 
 
@@ -411,9 +399,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_G> ExtractOperableItems(List<object> objects)
         {
             var T = typeof(I_1099_G);
-            var copies = objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
-
-            return copies;
+            return objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
 
         }
 
@@ -430,19 +416,19 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             var fieldData = FillFormsData(filledData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
             var a = Assembly.GetExecutingAssembly();
             Stream resource_stream= a.GetManifestResourceStream(RESOURCE_NAME);
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
             var outfilename = System.IO.Path.GetTempFileName();
-            genertator.Save(outfilename);
+            generator.Save(outfilename);
             var ret = new MemoryStream(System.IO.File.ReadAllBytes(outfilename));
             ret.Position = 0;
             System.IO.File.Delete(outfilename);
@@ -462,24 +448,20 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             var fieldData = FillFormsData(filledData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
             var a = Assembly.GetExecutingAssembly();
             Stream resource_stream = a.GetManifestResourceStream(RESOURCE_NAME);
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
-            var files = genertator.SaveToFiles();
+            var files = generator.SaveToFiles();
             var render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             render.PrintPdf();
-
-   
-            return ;
-
         }
 
 
@@ -576,9 +558,7 @@ namespace LanviLor.Forms2020
         public List<I_1099_G> ExtractOperableItems(List<object> objects)
         {
             var T = typeof(I_1099_G);
-            var copies = objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
-
-            return copies;
+            return objects.Where(q => T.IsAssignableFrom(q.GetType())).Select(q => (I_1099_G)q).ToList();
 
         }
 
@@ -595,19 +575,19 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             var fieldData = FillFormsData(filledData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
             var a = Assembly.GetExecutingAssembly();
             Stream resource_stream= a.GetManifestResourceStream(RESOURCE_NAME);
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
             var outfilename = System.IO.Path.GetTempFileName();
-            genertator.Save(outfilename);
+            generator.Save(outfilename);
             var ret = new MemoryStream(System.IO.File.ReadAllBytes(outfilename));
             ret.Position = 0;
             System.IO.File.Delete(outfilename);
@@ -627,23 +607,20 @@ namespace LanviLor.Forms2020
             List<List<FieldData>> filledData = new List<List<FieldData>>();
             foreach (var f in copies)
             {
-                var data = (f as _1099_G);
-                filledData.Add(data.ToFieldData());
+                var record = f as _1099_G;
+                filledData.Add(record.ToFieldData());
             }
             var fieldData = FillFormsData(filledData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
             var a = Assembly.GetExecutingAssembly();
             Stream resource_stream = a.GetManifestResourceStream(RESOURCE_NAME);
-            var genertator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
+            var generator = new Generate(resource_stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.AcrobatReader);
             foreach (var d in fieldData)
             {
-                genertator.ApplyDataToPage(d);
+                generator.ApplyDataToPage(d);
             }
-            var files = genertator.SaveToFiles();
+            var files = generator.SaveToFiles();
             var render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             render.PrintPdf();
-   
-            return ;
-
         }
 
 
