@@ -1,5 +1,5 @@
-// Makes the plainest working template of each printer class in the given folders (. for src/ at the root):
-// dotnet run tools/MakeTemplates.cs -- . [002_LanviLorForms2020 ...]
+// Makes the plainest working template of each printer class in src/, into templates/:
+// dotnet run tools/MakeTemplates.cs
 // One Letter page with the class's [Print] file name as its only text, and a text field "<field>#<slot>"
 // for every field of its form type and every slot, slot s in the s-th band of the page from the top.
 #:package iTextSharp.LGPLv2.Core@3.8.1
@@ -13,7 +13,7 @@ using FireFormInterfaces;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 
-foreach (var part in args)
+foreach (var part in args.DefaultIfEmpty("."))
 {
     Directory.CreateDirectory(Path.Combine(part, "templates"));
     var classes = Directory.GetFiles(Path.Combine(part, "src"), "*.cs")
