@@ -131,14 +131,14 @@ namespace LanviLor.Forms2020
                     List<FieldData> currentOutput = new List<FieldData>();
                     // With numberOfFormsPerPage = 0 this loop never runs, so each form adds a page
                     // with no field data.
-                    for (int currentPage = 1; currentPage <= numberOfFormsPerPage; currentPage++)
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
                         foreach (FieldData fieldData in item)
                         {
                             FieldData newFieldData = fieldData.Clone();
                             if (newFieldData.Name.Contains("#"))
                             {
-                                newFieldData.Name = "" + newFieldData.Name + currentPage;
+                                newFieldData.Name = newFieldData.Name + slot;
                             }
 
                             currentOutput.Add(newFieldData);
@@ -150,7 +150,7 @@ namespace LanviLor.Forms2020
             }
             else
             {
-                int currentPage = 1;
+                int slot = 1;
                 var currentOutput = new List<FieldData>();
                 foreach (var item in data)
                 {
@@ -159,7 +159,7 @@ namespace LanviLor.Forms2020
                         FieldData newFieldData = fieldData.Clone();
                         if (newFieldData.Name.Contains("#"))
                         {
-                            newFieldData.Name = newFieldData.Name + currentPage;
+                            newFieldData.Name = newFieldData.Name + slot;
                         }
 
                         currentOutput.Add(newFieldData);
@@ -167,15 +167,15 @@ namespace LanviLor.Forms2020
 
                     // With 0 the test is always true, so every form gets its own page with "#"
                     // fields ending in 1.
-                    if (currentPage >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(currentOutput);
                         // Reset to 0 because the increment below makes the next form slot 1.
-                        currentPage = 0;
+                        slot = 0;
                         currentOutput = new List<FieldData>();
                     }
 
-                    currentPage++;
+                    slot++;
                 }
 
                 // Adds a trailing page only if it holds fields.

@@ -130,14 +130,14 @@ namespace LanviLor.Forms2020
                 {
                     List<FieldData> currentOutput = new List<FieldData>();
                     // Repeats the form once per slot, which is once here.
-                    for (int currentPage = 1; currentPage <= numberOfFormsPerPage; currentPage++)
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
                         foreach (FieldData fieldData in item)
                         {
                             FieldData newFieldData = fieldData.Clone();
                             if (newFieldData.Name.Contains("#"))
                             {
-                                newFieldData.Name = "" + newFieldData.Name + currentPage;
+                                newFieldData.Name = newFieldData.Name + slot;
                             }
 
                             currentOutput.Add(newFieldData);
@@ -149,7 +149,7 @@ namespace LanviLor.Forms2020
             }
             else
             {
-                int currentPage = 1;
+                int slot = 1;
                 var currentOutput = new List<FieldData>();
                 foreach (var item in data)
                 {
@@ -158,22 +158,22 @@ namespace LanviLor.Forms2020
                         FieldData newFieldData = fieldData.Clone();
                         if (newFieldData.Name.Contains("#"))
                         {
-                            newFieldData.Name = newFieldData.Name + currentPage;
+                            newFieldData.Name = newFieldData.Name + slot;
                         }
 
                         currentOutput.Add(newFieldData);
                     }
 
                     // With 1 slot, every form closes its page right away.
-                    if (currentPage >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(currentOutput);
                         // Reset to 0 because the increment below makes the next form slot 1.
-                        currentPage = 0;
+                        slot = 0;
                         currentOutput = new List<FieldData>();
                     }
 
-                    currentPage++;
+                    slot++;
                 }
 
                 // A leftover page only happens when slots exceed 1. It is kept if not empty.

@@ -132,14 +132,14 @@ namespace LanviLor.Forms2020
                     List<FieldData> currentOutput = new List<FieldData>();
                     // With 2 slots, each form is added twice: "Amt#" becomes "Amt#1" and "Amt#2"
                     // on that form's own page.
-                    for (int currentPage = 1; currentPage <= numberOfFormsPerPage; currentPage++)
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
                         foreach (FieldData fieldData in item)
                         {
                             FieldData newFieldData = fieldData.Clone();
                             if (newFieldData.Name.Contains("#"))
                             {
-                                newFieldData.Name = "" + newFieldData.Name + currentPage;
+                                newFieldData.Name = newFieldData.Name + slot;
                             }
 
                             currentOutput.Add(newFieldData);
@@ -151,7 +151,7 @@ namespace LanviLor.Forms2020
             }
             else
             {
-                int currentPage = 1;
+                int slot = 1;
                 var currentOutput = new List<FieldData>();
                 foreach (var item in data)
                 {
@@ -160,7 +160,7 @@ namespace LanviLor.Forms2020
                         FieldData newFieldData = fieldData.Clone();
                         if (newFieldData.Name.Contains("#"))
                         {
-                            newFieldData.Name = newFieldData.Name + currentPage;
+                            newFieldData.Name = newFieldData.Name + slot;
                         }
 
                         currentOutput.Add(newFieldData);
@@ -168,15 +168,15 @@ namespace LanviLor.Forms2020
 
                     // With 2 slots, forms A, B and C give page 1 = A in slot 1 and B in slot 2,
                     // then page 2 = C in slot 1.
-                    if (currentPage >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(currentOutput);
                         // Reset to 0 because the increment below makes the next form slot 1.
-                        currentPage = 0;
+                        slot = 0;
                         currentOutput = new List<FieldData>();
                     }
 
-                    currentPage++;
+                    slot++;
                 }
 
                 // Keeps the trailing half-filled page, C in the example above.
